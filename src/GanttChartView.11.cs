@@ -6,9 +6,6 @@ using System.Collections.Generic;
 using System.Drawing.Printing;
 using sio = System.IO;
 using DalvoZa.Licensing;
-using DalvoZa.ProjectData;
-using DalvoZa.ProjectData.GanttChart;
-using DalvoZa.Windows.Controls;
 
 namespace DalvoZa.ProjectDataControlLibrary
 {

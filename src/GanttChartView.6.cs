@@ -1,5 +1,3 @@
-using DalvoZa.Collections;
-using DalvoZa.Windows.Data;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

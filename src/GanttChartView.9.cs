@@ -9,9 +9,6 @@ namespace DalvoZa.ProjectDataControlLibrary
     using System.Windows.Forms;
     using System.Windows.Forms.Design;
     using DalvoZa.Licensing;
-    using DalvoZa.ProjectData;
-    using DalvoZa.ProjectData.GanttChart;
-    using DalvoZa.ProjectData.GanttChart.WindowsForms;
 
     public partial class GanttChartView : UserControl, INotifyPropertyChanged
     {

@@ -31,6 +31,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				TasksTreeGrid.IndentLevelMember = indentLevelMember;
 				TasksTreeGrid.ImageIndexMember = treeImageIndexMember;
 				TasksTreeGrid.IsExpandedMember = isExpandedMember;
+				TasksTreeGrid.TreeImageList = treeImageList;
+				TasksTreeGrid.TreeColumnIndex = treeColumnIndex;
 				TasksTreeGrid.ReadOnly = !allowTreeUpdate;
 				TasksTreeGrid.InternalGanttChartView = this;
 				TasksTreeGrid.DataSourceChanged += TasksTreeGrid_DataSourceChanged;
@@ -93,6 +95,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 				GanttChartArea.MouseLeave += GanttChartArea_MouseLeave;
 				GanttChartArea.Invalidate();
 			}
+			// The data checks that the DataSource setter skipped while the grid was missing run
+			// now that the grid holds the rows.
+			DataBind();
 			// Rebuilds once, after every child has its InternalGanttChartView set and its handlers
 			// attached.
 			Rebuild();
@@ -387,8 +392,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				// The grid receives the index only if it already exists.
 				if (TasksTreeGrid != null)
 					TasksTreeGrid.TreeColumnIndex = TreeColumnIndex;
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("TreeColumnIndex"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("TreeColumnIndex"));
 			}
 		}
 
@@ -406,8 +411,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				CheckDependentTasks();
 				ClearCache();
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("Schedule"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("Schedule"));
 			}
 		}
 
@@ -443,8 +448,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 						HourScale = 0.0625f;
 						break;
 				}
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ScaleType"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ScaleType"));
 			}
 		}
 
@@ -472,8 +477,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					GanttChartCurrentDateScrollBar.LargeChange = GanttChartCurrentDateScrollBar.SmallChange * 7;
 				}
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("HourScale"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("HourScale"));
 			}
 		}
 
@@ -488,8 +493,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				majorScaleDateFormatDelegate = value;
 				Repaint();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("MajorScaleDateFormatDelegate"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("MajorScaleDateFormatDelegate"));
 			} 
 		}
 
@@ -504,8 +509,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				minorScaleDateFormatDelegate = value;
 				Repaint();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("MinorScaleDateFormatDelegate"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("MinorScaleDateFormatDelegate"));
 			}
 		}
 
@@ -520,8 +525,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				criticalRemainingsFormatDelegate = value;
 				Repaint();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("CriticalRemainingsFormatDelegate"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("CriticalRemainingsFormatDelegate"));
 			}
 		}
 
@@ -539,8 +544,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					throw new ArgumentOutOfRangeException("ExtraWidth");
 				extraWidth = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ExtraWidth"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ExtraWidth"));
 			}
 		}
 
@@ -556,8 +561,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				rectangleFixedHeight = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("RectangleFixedHeight"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("RectangleFixedHeight"));
 			}
 		}
 
@@ -576,8 +581,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					throw new ArgumentOutOfRangeException("RectangleHeightPercent");
 				rectangleHeightPercent = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("RectangleHeightPercent"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("RectangleHeightPercent"));
 			}
 		}
 
@@ -595,8 +600,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					throw new ArgumentOutOfRangeException("CompletedWorkHeightPercent");
 				completedWorkHeightPercent = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("CompletedWorkHeightPercent"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("CompletedWorkHeightPercent"));
 			}
 		}
 
@@ -615,8 +620,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				rectangleRadiusPercent = value;
 				// Only the corner shape changes, so a repaint is enough without a rebuild.
 				Repaint();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("RectangleRadiusPercent"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("RectangleRadiusPercent"));
 			}
 		}
 
@@ -645,8 +650,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				currentDate = value;
 				ResetCurrentDateScroll();
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("CurrentDate"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("CurrentDate"));
 			}
 		}
 
@@ -663,8 +668,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				// The date scroll is reset before the rebuild, so the rebuild uses the new start.
 				ResetCurrentDateScroll();
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("InitialDate"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("InitialDate"));
 			}
 		}
 
@@ -685,8 +690,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				// panel.
 				if (!ShowTasksTreeGrid)
 					Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowTasksTreeGrid"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowTasksTreeGrid"));
 			}
 		}
 
@@ -703,8 +708,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				autoManageParentTaskFont = value;
 				// Fonts are reapplied at once, so existing rows follow the new setting.
 				ResetFonts();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("AutoManageParentTaskFont"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("AutoManageParentTaskFont"));
 			}
 		}
 
@@ -721,8 +726,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				showGanttChart = value;
 				if (SplitContainer != null)
 					SplitContainer.Panel2Collapsed = !value;
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowGanttChart"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowGanttChart"));
 			}
 		}
 
@@ -738,8 +743,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				showPlannedValues = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowPlannedValues"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowPlannedValues"));
 			}
 		}
 
@@ -755,8 +760,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				showParentPlannedValues = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowParentPlannedValues"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowParentPlannedValues"));
 			}
 		}
 
@@ -771,8 +776,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				plannedRectangleVerticalOffset = value;
 				Repaint();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("PlannedRectangleVerticalOffset"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("PlannedRectangleVerticalOffset"));
 			}
 		}
 
@@ -791,8 +796,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				// position and the chart are refreshed.
 				ResetCurrentDateScroll();
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowNonworkingDaytime"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowNonworkingDaytime"));
 			}
 		}
 
@@ -809,8 +814,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 				showNonworkingDays = value;
 				Rebuild();
 				ResetCurrentDateScroll();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowNonworkingDays"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowNonworkingDays"));
 			}
 		}
 
@@ -826,8 +831,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 					return;
 				showCompletedWork = value;
 				Rebuild();
-				if (cu != null)
-					cu(this, new PropertyChangedEventArgs("ShowCompletedWork"));
+				if (PropertyChanged != null)
+					PropertyChanged(this, new PropertyChangedEventArgs("ShowCompletedWork"));
 			}
 		}
 	}

@@ -407,7 +407,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             realStart = dt.Date.AddDays(1);
                     }
                     // The next yielded segment starts where the interruption ended.
-                    lastStart = realStart;
+                    lastStart = GetStart(realStart);
                 }
                 else if (interruptionQueue.Count == 0)
                     break;
@@ -710,6 +710,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                     }
                     else if (item.Start + item.Duration >= startDateTime.TimeOfDay.TotalHours)
                         span = startDateTime.TimeOfDay.TotalHours - item.Start;
+                    if (startDateTime >= finish)
+                        return difference;
                     if (span >= 0)
                     {
                         double currentItemDuration = item.Start + item.Duration - startDateTime.TimeOfDay.TotalHours;
@@ -840,7 +842,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                     return true;
                 if (finish > item.Start && finish < finishHalfPart)
                     return true;
-                if (start <= item.Start && finish > finishHalfPart)
+                if (start <= item.Start && finish >= finishHalfPart)
                     return true;
             }
             return false;
