@@ -284,9 +284,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 		private void loadControlsTimer_Tick(object sender, EventArgs e)
 		{
-			// Stopped first so that loading runs once.
+			// Loading runs once: LoadControls sets BorderStyle, whose new handle raises Load again,
+			// and that tick finds the controls loaded (wired twice, one press would start two
+			// drags). The tasks that DataBind's checks cached as they wrote are then read again.
 			loadControlsTimer.Stop();
+			if (SplitContainer != null)
+				return;
 			LoadControls();
+			Rebind();
 			OnInnerControlsLoaded();
 		}
 

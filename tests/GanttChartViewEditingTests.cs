@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using static DalvoZa.ProjectDataControlLibrary.Tests.GanttChartHost;
+
+namespace DalvoZa.ProjectDataControlLibrary.Tests
+{
+	/// <summary>
+	/// Drives the chart as a user does, with pointer input that xdotool synthesizes on the test's
+	/// X display while the message loop runs.
+	/// </summary>
+	public class GanttChartViewEditingTests
+	{
+		static string Xdo(string commands)
+		{
+			using (var process = Process.Start(new ProcessStartInfo("xdotool", commands) { UseShellExecute = false, RedirectStandardOutput = true }))
+			{
+				var output = process.StandardOutput.ReadToEndAsync();
+				Pump(() => process.HasExited);
+				Settle();
+				return output.Result;
+			}
+		}
+
+		static Point Middle(Rectangle r)
+		{
+			return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+		}
+
+		static Rectangle Bar(GanttChartView view, int rowIndex)
+		{
+			return view.GetVisibleTaskRectangles(rowIndex).First();
+		}
+
+		/// <summary>
+		/// Presses the left button at from (area coordinates), moves to to in steps and releases.
+		/// </summary>
+		static void Drag(GanttChartArea area, Point from, Point to)
+		{
+			Point a = area.PointToScreen(from), b = area.PointToScreen(to);
+			var moves = string.Concat(Enumerable.Range(1, 6).Select(i => string.Format(" mousemove {0} {1} sleep 0.05", a.X + (b.X - a.X) * i / 6, a.Y + (b.Y - a.Y) * i / 6)));
+			Xdo(string.Format("mousemove {0} {1} sleep 0.1 mousedown 1 sleep 0.1{2} mouseup 1", a.X, a.Y, moves));
+		}
+
+		static readonly DateTime Wednesday = Monday(48 + 8);
+
+		[Fact]
+		public void DraggingABarMovesItsStart()
+		{
+			using (var host = new GanttChartHost(v => v.AllowGanttUpdateStart = false, new TestTask { Name = "A", Start = Wednesday, Work = 8 }))
+			{
+				var middle = Middle(Bar(host.View, 0));
+				Drag(host.View.GanttChartArea, middle, middle + new Size(48, 0));
+				Assert.Equal(Wednesday, host.Tasks[0].Start);
+
+				// Two working days later, snapped to the day on the Weeks scale.
+				host.View.AllowGanttUpdateStart = true;
+				Drag(host.View.GanttChartArea, middle, middle + new Size(48, 0));
+				Assert.Equal(Monday(96), host.Tasks[0].Start);
+			}
+		}
+
+		[Fact]
+		public void DraggingTheBarEndChangesWork()
+		{
+			using (var host = new GanttChartHost(v => v.AllowGanttUpdateWork = false, new TestTask { Name = "A", Start = Wednesday, Work = 8 }))
+			{
+				Func<Point> end = () => new Point(Bar(host.View, 0).Right - 1, Middle(Bar(host.View, 0)).Y);
+				Drag(host.View.GanttChartArea, end(), end() + new Size(24, 0));
+				Assert.Equal(8, host.Tasks[0].Work);
+
+				host.View.AllowGanttUpdateWork = true;
+				Drag(host.View.GanttChartArea, end(), end() + new Size(24, 0));
+				Assert.Equal(16, host.Tasks[0].Work);
+			}
+		}
+
+		[Fact]
+		public void DraggingTheCompletedEdgeChangesCompletedWork()
+		{
+			using (var host = new GanttChartHost(v => { v.AllowGanttUpdateCompletedWork = false; v.UpdateScaleType = UpdateScaleType.Hour; }, new TestTask { Name = "A", Start = Wednesday, Work = 8, CompletedWork = 4 }))
+			{
+				Func<Point> edge = () => new Point(Bar(host.View, 0).X + 12, Middle(Bar(host.View, 0)).Y);
+				Drag(host.View.GanttChartArea, edge(), edge() + new Size(6, 0));
+				Assert.Equal(4, host.Tasks[0].CompletedWork);
+
+				host.View.AllowGanttUpdateCompletedWork = true;
+				Drag(host.View.GanttChartArea, edge(), edge() + new Size(6, 0));
+				Assert.Equal(6, host.Tasks[0].CompletedWork);
+			}
+		}
+
+		[Fact]
+		public void DraggingAMarkerMovesIt()
+		{
+			using (var images = new ImageList())
+			{
+				images.Images.Add(new Bitmap(8, 8));
+				var task = new TestTask { Name = "A", Start = Wednesday, Work = 8 };
+				task.Markers.Add(2, 0);
+				using (var host = new GanttChartHost(v => { v.MarkersMember = "Markers"; v.MarkersImageList = images; v.UpdateScaleType = UpdateScaleType.Hour; v.AllowGanttUpdateMarkerPositions = false; }, task))
+				{
+					Func<Point> marker = () => new Point(Bar(host.View, 0).X + 6, Middle(Bar(host.View, 0)).Y);
+					Drag(host.View.GanttChartArea, marker(), marker() + new Size(9, 0));
+					Assert.Equal(new[] { 2.0 }, task.Markers.Keys);
+
+					host.View.AllowGanttUpdateMarkerPositions = true;
+					Drag(host.View.GanttChartArea, marker(), marker() + new Size(9, 0));
+					Assert.Equal(new[] { 5.0 }, task.Markers.Keys);
+					Assert.Equal(0, task.Markers[5]);
+				}
+			}
+		}
+
+		[Fact]
+		public void DroppingABarOnAnotherAddsAPredecessorWhereAllowed()
+		{
+			using (var host = new GanttChartHost(v => v.AllowGanttUpdateDependencies = false,
+				new TestTask { Name = "P", IndentLevel = 0 },
+				new TestTask { Name = "A", IndentLevel = 1, Start = Wednesday, Work = 8 },
+				new TestTask { Name = "B", IndentLevel = 1, Start = Wednesday, Work = 8 }))
+			{
+								Action<int, int> drop = (from, to) => Drag(host.View.GanttChartArea, Middle(Bar(host.View, from)), Middle(Bar(host.View, to)));
+				drop(1, 2);
+				Assert.Null(host.Tasks[2].Predecessors);
+
+				host.View.AllowGanttUpdateDependencies = true;
+				drop(1, 2);
+				Assert.Equal("2", host.Tasks[2].Predecessors);
+				Assert.Equal(Wednesday, host.Tasks[1].Start);
+				// B on A would close a cycle, and a parent cannot link to its own child.
+				drop(2, 1);
+				Assert.Null(host.Tasks[1].Predecessors);
+				drop(0, 1);
+				Assert.Null(host.Tasks[1].Predecessors);
+			}
+		}
+	}
+}
