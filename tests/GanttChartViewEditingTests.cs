@@ -45,6 +45,45 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			Xdo(string.Format("mousemove {0} {1} sleep 0.1 mousedown 1 sleep 0.1{2} mouseup 1", a.X, a.Y, moves));
 		}
 
+		/// <summary>
+		/// Notes the visible drop-down that the message loop dispatches to: the menu on screen.
+		/// </summary>
+		sealed class MenuWatch : IMessageFilter
+		{
+			public ToolStripDropDown Menu;
+
+			public bool PreFilterMessage(ref Message m)
+			{
+				var menu = Control.FromHandle(m.HWnd) as ToolStripDropDown;
+				if (menu != null && menu.Visible)
+					Menu = menu;
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Right-clicks the area at the point and returns the menu that opened, or null.
+		/// </summary>
+		static ToolStripDropDown RightClick(GanttChartArea area, Point at)
+		{
+			var watch = new MenuWatch();
+			Application.AddMessageFilter(watch);
+			var p = area.PointToScreen(at);
+			Xdo(string.Format("mousemove {0} {1} click 3", p.X, p.Y));
+			Application.RemoveMessageFilter(watch);
+			return watch.Menu;
+		}
+
+		/// <summary>
+		/// Right-clicks the area at the point and clicks the item of the menu at the index.
+		/// </summary>
+		static void Choose(GanttChartArea area, Point at, int index)
+		{
+			var menu = RightClick(area, at);
+			var p = menu.PointToScreen(Middle(menu.Items[index].Bounds));
+			Xdo(string.Format("mousemove {0} {1} click 1", p.X, p.Y));
+		}
+
 		static readonly DateTime Wednesday = Monday(48 + 8);
 
 		[Fact]
@@ -136,6 +175,90 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Assert.Null(host.Tasks[1].Predecessors);
 				drop(0, 1);
 				Assert.Null(host.Tasks[1].Predecessors);
+			}
+		}
+
+		[Fact]
+		public void RightClickingADependencyLineDeletesIt()
+		{
+			using (var host = new GanttChartHost(
+				new TestTask { Name = "A", Start = Wednesday, Work = 8 },
+				new TestTask { Name = "B", Start = Wednesday, Work = 8, Predecessors = "1" }))
+			{
+				var view = host.View;
+				var line = (from x in Enumerable.Range(Bar(view, 0).Right, 30)
+							from y in Enumerable.Range(Bar(view, 0).Y, 30)
+							where view.GanttChartAreaDependencyHitTest(x, y).Type == GanttChartDependencyHitTestType.DependencyLine
+							select new Point(x, y)).First();
+				Choose(view.GanttChartArea, line, 0);
+				Assert.Equal("", host.Tasks[1].Predecessors);
+			}
+		}
+
+		[Fact]
+		public void RightClickingABarEditsMarkersInterruptionsAndAssignments()
+		{
+			using (var images = new ImageList())
+			{
+				images.Images.Add(new Bitmap(8, 8));
+				images.Images.Add(new Bitmap(8, 8));
+				var task = new TestTask { Name = "A", Start = Wednesday, Work = 8, Resources = "Anna" };
+				using (var host = new GanttChartHost(v =>
+				{
+					v.MarkersMember = "Markers";
+					v.MarkersImageList = images;
+					v.InterruptionsMember = "Interruptions";
+					v.AvailableInterruptionTypes.AddRange(new[] { 2.0, 4.0 });
+					v.AvailableResources.AddRange(new[] { "Anna", "Ben" });
+					v.UpdateScaleType = UpdateScaleType.Hour;
+				}, task))
+				{
+					var area = host.View.GanttChartArea;
+					var bar = Bar(host.View, 0);
+					Func<double, Point> at = work => new Point(bar.X + (int)(work * 3), Middle(bar).Y);
+					// Marker images, then a separator and the interruption types; the image in use
+					// is checked and removes the marker.
+					Choose(area, at(2), 1);
+					Assert.Equal(1, task.Markers[2]);
+					Choose(area, at(2), 1);
+					Assert.Empty(task.Markers);
+
+					Choose(area, at(4), 3);
+					Assert.Equal(2, task.Interruptions[4]);
+					// Within the pause the work position is that of the interruption, whose type
+					// is checked: no marker images then.
+					Choose(area, at(5), 1);
+					Assert.Equal(4, task.Interruptions[4]);
+					Choose(area, at(5), 1);
+					Assert.Empty(task.Interruptions);
+
+					// After the bar's end, the resources toggle the assignments.
+					Choose(area, new Point(bar.Right + 20, Middle(bar).Y), 1);
+					Assert.Equal("Anna, Ben", task.Resources);
+					Choose(area, new Point(bar.Right + 20, Middle(bar).Y), 0);
+					Assert.Equal("Ben", task.Resources);
+
+					host.View.GanttContextMenuOpening += (sender, e) => e.Cancel = true;
+					Assert.Null(RightClick(area, at(2)));
+				}
+			}
+		}
+
+		[Fact]
+		public void HoveringABarShowsItsToolTip()
+		{
+			using (var host = new GanttChartHost(v => v.ToolTipMember = "ToolTip", new TestTask { Name = "A", Start = Wednesday, Work = 8, ToolTip = "Design notes" }))
+			{
+				var area = host.View.GanttChartArea;
+				// The tip is a window of its own, titled with its text.
+				Func<Point, bool> shownAfterMovingTo = at =>
+				{
+					var p = area.PointToScreen(at);
+					Xdo(string.Format("mousemove {0} {1}", p.X, p.Y));
+					return Xdo("search --onlyvisible --name \"^Design notes$\"").Trim() != "";
+				};
+				Assert.True(shownAfterMovingTo(Middle(Bar(host.View, 0))));
+				Assert.False(shownAfterMovingTo(new Point(Middle(Bar(host.View, 0)).X, area.Height - 10)));
 			}
 		}
 	}
