@@ -261,5 +261,54 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Assert.False(shownAfterMovingTo(new Point(Middle(Bar(host.View, 0)).X, area.Height - 10)));
 			}
 		}
+
+		/// <summary>
+		/// Clicks the cell of the row in the column bound to the member, types the text and commits it
+		/// by clicking into another row.
+		/// </summary>
+		static void Type(GanttChartHost host, int rowIndex, string member, string text)
+		{
+			var column = host.Grid.Columns.Cast<DataGridViewColumn>().First(c => c.DataPropertyName == member);
+			Point cell = host.Grid.PointToScreen(Middle(host.Grid.GetCellDisplayRectangle(column.Index, rowIndex, false))),
+				other = host.Grid.PointToScreen(Middle(host.Grid.GetCellDisplayRectangle(0, rowIndex == 0 ? 1 : 0, false)));
+			Xdo(string.Format("windowfocus {0} mousemove {1} {2} click 1", host.Form.Handle, cell.X, cell.Y));
+			Xdo(string.Format("type {0}", text));
+			Xdo(string.Format("mousemove {0} {1} click 1", other.X, other.Y));
+		}
+
+		[Fact]
+		public void EditingTheGridRollsUpAndReschedules()
+		{
+			// A table raises the list change that an edit ends with, as a list of plain objects
+			// does not.
+			var table = new System.Data.DataTable();
+			table.Columns.Add("Name");
+			table.Columns.Add("IndentLevel", typeof(int));
+			table.Columns.Add("Start", typeof(DateTime));
+			table.Columns.Add("Work", typeof(double));
+			table.Columns.Add("Predecessors");
+			table.Rows.Add("P", 0);
+			table.Rows.Add("A", 1, Wednesday, 8.0);
+			table.Rows.Add("B", 1, Wednesday, 8.0, "2");
+			using (var host = new GanttChartHost())
+			{
+				host.View.DataSource = table;
+				Type(host, 0, "Work", "40");
+				Assert.Equal(16.0, table.Rows[0]["Work"]);
+
+				// The parent sums its leaves, and B starts after A's new finish.
+				Type(host, 1, "Work", "16");
+				Assert.Equal(new object[] { 24.0, 16.0 }, new[] { table.Rows[0]["Work"], table.Rows[1]["Work"] });
+				Assert.Equal(Monday(104), table.Rows[2]["Start"]);
+
+				host.View.AllowUpdateParentTasks = true;
+				Type(host, 0, "Work", "40");
+				Assert.Equal(40.0, table.Rows[0]["Work"]);
+
+				host.View.AllowTreeUpdate = false;
+				Type(host, 1, "Work", "8");
+				Assert.Equal(16.0, table.Rows[1]["Work"]);
+			}
+		}
 	}
 }
