@@ -14,7 +14,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 	/// </summary>
 	public class GanttChartViewEditingTests
 	{
-		static string Xdo(string commands)
+		internal static string Xdo(string commands)
 		{
 			using (var process = Process.Start(new ProcessStartInfo("xdotool", commands) { UseShellExecute = false, RedirectStandardOutput = true }))
 			{
@@ -25,7 +25,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			}
 		}
 
-		static Point Middle(Rectangle r)
+		internal static Point Middle(Rectangle r)
 		{
 			return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
 		}
