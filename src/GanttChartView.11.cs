@@ -256,7 +256,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 										foreach (var childIndex in TasksTreeGrid.GetAllLevelsChildRowsIndexes(hitTestInfo.RowIndex))
 										{
 											var taskIndex = GetDependencyTask(childIndex);
-											startLastPredecessorSets.Add(childIndex, taskIndex.Start);
+											startLastPredecessorSets[childIndex] = taskIndex.Start;
 										}
 										for (var taskIndex = 0; taskIndex < RowCount; taskIndex++)
 										{

@@ -36,13 +36,15 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		}
 
 		/// <summary>
-		/// Presses the left button at from (area coordinates), moves to to in steps and releases.
+		/// Presses the left button at the path's first point (area coordinates), moves along the
+		/// path in steps and releases at its last point.
 		/// </summary>
-		static void Drag(GanttChartArea area, Point from, Point to)
+		static void Drag(GanttChartArea area, params Point[] path)
 		{
-			Point a = area.PointToScreen(from), b = area.PointToScreen(to);
-			var moves = string.Concat(Enumerable.Range(1, 6).Select(i => string.Format(" mousemove {0} {1} sleep 0.05", a.X + (b.X - a.X) * i / 6, a.Y + (b.Y - a.Y) * i / 6)));
-			Xdo(string.Format("mousemove {0} {1} sleep 0.1 mousedown 1 sleep 0.1{2} mouseup 1", a.X, a.Y, moves));
+			var points = path.Select(area.PointToScreen).ToList();
+			var moves = string.Concat(points.Zip(points.Skip(1), (a, b) => string.Concat(Enumerable.Range(1, 6).Select(i =>
+				string.Format(" mousemove {0} {1} sleep 0.05", a.X + (b.X - a.X) * i / 6, a.Y + (b.Y - a.Y) * i / 6)))));
+			Xdo(string.Format("mousemove {0} {1} sleep 0.1 mousedown 1 sleep 0.1{2} mouseup 1", points[0].X, points[0].Y, moves));
 		}
 
 		/// <summary>
@@ -158,23 +160,28 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		public void DroppingABarOnAnotherAddsAPredecessorWhereAllowed()
 		{
 			using (var host = new GanttChartHost(v => v.AllowGanttUpdateDependencies = false,
+				new TestTask { Name = "A", IndentLevel = 0, Start = Wednesday, Work = 8 },
 				new TestTask { Name = "P", IndentLevel = 0 },
-				new TestTask { Name = "A", IndentLevel = 1, Start = Wednesday, Work = 8 },
-				new TestTask { Name = "B", IndentLevel = 1, Start = Wednesday, Work = 8 }))
+				new TestTask { Name = "B", IndentLevel = 1, Start = Wednesday, Work = 8 },
+				new TestTask { Name = "C", IndentLevel = 1, Start = Wednesday, Work = 8 }))
 			{
-								Action<int, int> drop = (from, to) => Drag(host.View.GanttChartArea, Middle(Bar(host.View, from)), Middle(Bar(host.View, to)));
-				drop(1, 2);
+				Action<int, int> drop = (from, to) => Drag(host.View.GanttChartArea, Middle(Bar(host.View, from)), Middle(Bar(host.View, to)));
+				drop(0, 2);
 				Assert.Null(host.Tasks[2].Predecessors);
 
 				host.View.AllowGanttUpdateDependencies = true;
-				drop(1, 2);
-				Assert.Equal("2", host.Tasks[2].Predecessors);
-				Assert.Equal(Wednesday, host.Tasks[1].Start);
+				drop(0, 2);
+				Assert.Equal("1", host.Tasks[2].Predecessors);
+				Assert.Equal(Wednesday, host.Tasks[0].Start);
 				// B on A would close a cycle, and a parent cannot link to its own child.
-				drop(2, 1);
-				Assert.Null(host.Tasks[1].Predecessors);
-				drop(0, 1);
-				Assert.Null(host.Tasks[1].Predecessors);
+				drop(2, 0);
+				Assert.Null(host.Tasks[0].Predecessors);
+				drop(1, 2);
+				Assert.Equal("1", host.Tasks[2].Predecessors);
+				// A, moved along its row first, on the parent of B, which waits for A already.
+				var a = Middle(Bar(host.View, 0));
+				Drag(host.View.GanttChartArea, a, a + new Size(6, 0), Middle(Bar(host.View, 1)));
+				Assert.Equal("1", host.Tasks[1].Predecessors);
 			}
 		}
 
