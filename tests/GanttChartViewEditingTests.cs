@@ -9,11 +9,14 @@ using static DalvoZa.ProjectDataControlLibrary.Tests.GanttChartHost;
 namespace DalvoZa.ProjectDataControlLibrary.Tests
 {
 	/// <summary>
-	/// Drives the chart as a user does, with pointer input that xdotool synthesizes on the test's
-	/// X display while the message loop runs.
+	/// Drives the chart as a user does, with pointer and keyboard input that xdotool synthesizes on
+	/// the test's X display while the message loop runs.
 	/// </summary>
 	public class GanttChartViewEditingTests
 	{
+		/// <summary>
+		/// Runs xdotool with the commands while the message loop runs, and gives its output.
+		/// </summary>
 		internal static string Xdo(string commands)
 		{
 			using (var process = Process.Start(new ProcessStartInfo("xdotool", commands) { UseShellExecute = false, RedirectStandardOutput = true }))
@@ -273,7 +276,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		/// Clicks the cell of the row in the column bound to the member, types the text and commits it
 		/// by clicking into another row.
 		/// </summary>
-		static void Type(GanttChartHost host, int rowIndex, string member, string text)
+		static void TypeIntoCell(GanttChartHost host, int rowIndex, string member, string text)
 		{
 			var column = host.Grid.Columns.Cast<DataGridViewColumn>().First(c => c.DataPropertyName == member);
 			Point cell = host.Grid.PointToScreen(Middle(host.Grid.GetCellDisplayRectangle(column.Index, rowIndex, false))),
@@ -300,20 +303,20 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			using (var host = new GanttChartHost())
 			{
 				host.View.DataSource = table;
-				Type(host, 0, "Work", "40");
+				TypeIntoCell(host, 0, "Work", "40");
 				Assert.Equal(16.0, table.Rows[0]["Work"]);
 
 				// The parent sums its leaves, and B starts after A's new finish.
-				Type(host, 1, "Work", "16");
+				TypeIntoCell(host, 1, "Work", "16");
 				Assert.Equal(new object[] { 24.0, 16.0 }, new[] { table.Rows[0]["Work"], table.Rows[1]["Work"] });
 				Assert.Equal(Monday(104), table.Rows[2]["Start"]);
 
 				host.View.AllowUpdateParentTasks = true;
-				Type(host, 0, "Work", "40");
+				TypeIntoCell(host, 0, "Work", "40");
 				Assert.Equal(40.0, table.Rows[0]["Work"]);
 
 				host.View.AllowTreeUpdate = false;
-				Type(host, 1, "Work", "8");
+				TypeIntoCell(host, 1, "Work", "8");
 				Assert.Equal(16.0, table.Rows[1]["Work"]);
 			}
 		}

@@ -91,7 +91,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		static string PdfFolder()
 		{
 			var output = File.ReadAllLines("/etc/cups/cups-pdf.conf").Select(l => l.Trim()).Where(l => l.StartsWith("Out ")).Select(l => l.Substring(4).Trim()).DefaultIfEmpty("/var/spool/cups-pdf/${USER}").First();
-			return output.Replace("${HOME}", Environment.GetEnvironmentVariable("HOME")).Replace("${USER}", Environment.UserName);
+			return output.Replace("${HOME}", Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)).Replace("${USER}", Environment.UserName);
 		}
 
 		[Fact]
