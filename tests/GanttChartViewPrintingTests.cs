@@ -126,28 +126,27 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		}
 
 		/// <summary>
-		/// Once a modal dialog is open, clicks its controls with the texts in turn; a dialog still
-		/// open five seconds later is closed, so that no test waits for it.
+		/// Once a modal dialog is open and ready, clicks its controls with the texts in turn; a
+		/// dialog still open five seconds later is closed, so that no test waits for it.
 		/// </summary>
-		static void ClickWhenOpen(params string[] texts)
+		static void ClickWhenOpen(Func<bool> ready, params string[] texts)
 		{
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			int ticks = 0;
 			timer.Tick += delegate
 			{
 				var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-				if (dialog == null)
+				if (dialog == null || !ready() && ++ticks < 50)
 					return;
-				timer.Stop();
-				if (ticks++ == 0)
+				timer.Dispose();
+				if (!ready())
+					dialog.Close();
+				else
 					foreach (var control in texts.Select(text => Find(dialog, text)))
 					{
 						var p = control.PointToScreen(Middle(control.ClientRectangle));
 						Xdo(string.Format("mousemove {0} {1} click 1", p.X, p.Y));
 					}
-				else if (ticks > 50)
-					dialog.Close();
-				timer.Start();
 			};
 			timer.Start();
 		}
@@ -160,12 +159,14 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				var document = host.View.PrintDocument;
 				var margins = Size.Empty;
 				int printed = 0;
+				bool ended = false;
 				document.PrintPage += (sender, e) => { printed++; margins = e.MarginBounds.Size; };
-				ClickWhenOpen("Close");
+				document.EndPrint += (sender, e) => ended = true;
+				ClickWhenOpen(() => ended, "Close");
 				host.View.PrintPreview();
 				Assert.Equal(host.View.GetPrintablePagesCount(margins), printed);
 
-				ClickWhenOpen("L&andscape", "OK");
+				ClickWhenOpen(() => true, "L&andscape", "OK");
 				host.View.PageSetup();
 				Assert.True(document.DefaultPageSettings.Landscape);
 			}
