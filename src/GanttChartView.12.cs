@@ -958,6 +958,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.Name = "GanttChartView";
 			this.Size = new System.Drawing.Size(640, 320);
 			this.Load += new System.EventHandler(this.GanttChartView_Load);

@@ -314,6 +314,8 @@ namespace DalvoZa.ProjectDataControlLibrary
             this.CheckDependentTasks();
             this.ResetParents();
             ResetFonts();
+            // The checks change cached tasks, whose milestone flags are fixed when they are read.
+            this.Rebind();
             
             // ListChanged is attached only after the checks above, so changes made during them
             // never reach data_ListChanged.

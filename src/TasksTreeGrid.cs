@@ -235,6 +235,26 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 		#endregion
 
+		/// <summary>
+		/// Gets the number of visible rows shown from the first displayed scrolling row on. Rows
+		/// that a collapsed parent hides are not counted, as the view's layout expects; the
+		/// base count on Mono counts them too.
+		/// </summary>
+		public new int DisplayedRowCount(bool includePartialRow)
+		{
+			int available = this.ClientSize.Height - (this.ColumnHeadersVisible ? this.ColumnHeadersHeight : 0) - (this.HorizontalScrollBar.Visible ? this.HorizontalScrollBar.Height : 0);
+			int count = 0, height = 0;
+			for (int i = Math.Max(this.FirstDisplayedScrollingRowIndex, 0); i < this.Rows.Count && height < available; i++)
+			{
+				if (!this.Rows[i].Visible)
+					continue;
+				height += this.Rows[i].Height;
+				if (height <= available || includePartialRow)
+					count++;
+			}
+			return count;
+		}
+
 		#region Tree
 
 		/// <summary>
