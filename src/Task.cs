@@ -134,6 +134,26 @@ namespace DalvoZa.ProjectDataControlLibrary
         }
 
         /// <summary>
+        /// The variant of a resource load chart, which has no tree grid: a task is a parent when
+        /// the next item is indented deeper. It reads only what the loads need, and has no Gantt
+        /// chart view, so the members that fall back to its defaults must not be read.
+        /// </summary>
+        internal static Task Create(ResourceLoad.ResourceLoadChartView resourceLoadChartView, IList data, int index)
+        {
+            var task = new Task(null, GetDataItem(null, data, index));
+            task.resourcesIEnumerableEnabled = GetResourcesIEnumerableEnabled(task.dataObject, resourceLoadChartView.ResourcesMember);
+            task.resourcesStringEnabled = GetResourcesStringEnabled(task.dataObject, resourceLoadChartView.ResourcesMember);
+            task.interruptionsDictionaryEnabled = GetInterruptionsDictionaryEnabled(task.dataObject, resourceLoadChartView.InterruptionsMember);
+            task.isParent = GetValue(GetDataItem(null, data, index + 1), resourceLoadChartView.IndentLevelMember, 0) > GetValue(task.dataObject, resourceLoadChartView.IndentLevelMember, 0);
+            task.start = GetStart(task.dataObject, resourceLoadChartView.StartMember);
+            task.work = GetWork(task.dataObject, resourceLoadChartView.WorkMember);
+            task.completedWork = GetCompletedWork(task.dataObject, resourceLoadChartView.CompletedWorkMember);
+            task.resources = GetResources(task.dataObject, resourceLoadChartView.ResourcesMember, task.resourcesIEnumerableEnabled, task.resourcesStringEnabled);
+            task.interruptions = GetInterruptions(task.dataObject, resourceLoadChartView.InterruptionsMember, task.interruptionsDictionaryEnabled);
+            return task;
+        }
+
+        /// <summary>
         /// Returns the list item when a list is given, and the grid row otherwise. Either way, it
         /// returns null past the end.
         /// </summary>
@@ -452,9 +472,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         static DateTime GetStart(object data, GanttChartView ganttChartView)
         {
+            return GetStart(data, ganttChartView.StartMember);
+        }
+
+        static DateTime GetStart(object data, string startMember)
+        {
             // A missing start becomes the current time at the moment of reading, so two reads of
             // the same empty value can differ.
-            return GetValue(data, ganttChartView.StartMember, DateTime.Now);
+            return GetValue(data, startMember, DateTime.Now);
         }
 
         static void SetStart(object data, GanttChartView ganttChartView, DateTime value)
@@ -469,8 +494,13 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         static double GetWork(object data, GanttChartView ganttChartView)
         {
+            return GetWork(data, ganttChartView.WorkMember);
+        }
+
+        static double GetWork(object data, string workMember)
+        {
             // A missing work value is taken as 8.0.
-            return GetValue(data, ganttChartView.WorkMember, 8.0);
+            return GetValue(data, workMember, 8.0);
         }
 
         static void SetWork(object data, GanttChartView ganttChartView, double value)
@@ -485,7 +515,12 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         static double GetCompletedWork(object data, GanttChartView ganttChartView)
         {
-            return GetValue(data, ganttChartView.CompletedWorkMember, 0D);
+            return GetCompletedWork(data, ganttChartView.CompletedWorkMember);
+        }
+
+        static double GetCompletedWork(object data, string completedWorkMember)
+        {
+            return GetValue(data, completedWorkMember, 0D);
         }
 
         static void SetCompletedWork(object data, GanttChartView ganttChartView, double value)
@@ -500,12 +535,22 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         static bool GetResourcesIEnumerableEnabled(object data, GanttChartView ganttChartView)
         {
-            return IsPropertyType(data, ganttChartView.ResourcesMember, typeof(object), typeof(IEnumerable<string>));
+            return GetResourcesIEnumerableEnabled(data, ganttChartView.ResourcesMember);
+        }
+
+        static bool GetResourcesIEnumerableEnabled(object data, string resourcesMember)
+        {
+            return IsPropertyType(data, resourcesMember, typeof(object), typeof(IEnumerable<string>));
         }
 
         static bool GetResourcesStringEnabled(object data, GanttChartView ganttChartView)
         {
-            return IsPropertyType(data, ganttChartView.ResourcesMember, typeof(string), typeof(string));
+            return GetResourcesStringEnabled(data, ganttChartView.ResourcesMember);
+        }
+
+        static bool GetResourcesStringEnabled(object data, string resourcesMember)
+        {
+            return IsPropertyType(data, resourcesMember, typeof(string), typeof(string));
         }
 
         /// <summary>
@@ -525,10 +570,15 @@ namespace DalvoZa.ProjectDataControlLibrary
         /// </summary>
         static ResourceCollection GetResources(object data, GanttChartView ganttChartView, bool resourcesIEnumerableEnabled, bool resourcesStringEnabled)
         {
+            return GetResources(data, ganttChartView.ResourcesMember, resourcesIEnumerableEnabled, resourcesStringEnabled);
+        }
+
+        static ResourceCollection GetResources(object data, string resourcesMember, bool resourcesIEnumerableEnabled, bool resourcesStringEnabled)
+        {
             ResourceCollection resources;
             if (resourcesIEnumerableEnabled)
             {
-                var resourceEnumerable = GetValue<IEnumerable<string>>(data, ganttChartView.ResourcesMember, null);
+                var resourceEnumerable = GetValue<IEnumerable<string>>(data, resourcesMember, null);
                 if (resourceEnumerable != null)
                 {
                     resources = new ResourceCollection();
@@ -539,7 +589,7 @@ namespace DalvoZa.ProjectDataControlLibrary
             }
             else if (resourcesStringEnabled)
             {
-                string resourcesString = GetValue(data, ganttChartView.ResourcesMember, default(string));
+                string resourcesString = GetValue(data, resourcesMember, default(string));
                 if (resourcesString != null)
                 {
                     resources = new ResourceCollection();
@@ -554,7 +604,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                 }
             }
             // An empty ResourceCollection is the default when nothing usable is stored.
-            return GetValue(data, ganttChartView.ResourcesMember, new ResourceCollection());
+            return GetValue(data, resourcesMember, new ResourceCollection());
         }
 
         static void AddResource(object data, GanttChartView ganttChartView, string resource)
@@ -829,14 +879,24 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         static bool GetInterruptionsDictionaryEnabled(object data, GanttChartView ganttChartView)
         {
-            return IsPropertyType(data, ganttChartView.InterruptionsMember, typeof(object), typeof(IDictionary<double, double>));
+            return GetInterruptionsDictionaryEnabled(data, ganttChartView.InterruptionsMember);
+        }
+
+        static bool GetInterruptionsDictionaryEnabled(object data, string interruptionsMember)
+        {
+            return IsPropertyType(data, interruptionsMember, typeof(object), typeof(IDictionary<double, double>));
         }
 
         static InterruptionCollection GetInterruptions(object data, GanttChartView ganttChartView, bool interruptionsDictionaryEnabled)
         {
+            return GetInterruptions(data, ganttChartView.InterruptionsMember, interruptionsDictionaryEnabled);
+        }
+
+        static InterruptionCollection GetInterruptions(object data, string interruptionsMember, bool interruptionsDictionaryEnabled)
+        {
             if (interruptionsDictionaryEnabled)
             {
-                var interruptionsDictionary = GetValue<IDictionary<double, double>>(data, ganttChartView.InterruptionsMember, null);
+                var interruptionsDictionary = GetValue<IDictionary<double, double>>(data, interruptionsMember, null);
                 if (interruptionsDictionary != null)
                 {
                     var interruptions = new InterruptionCollection();
@@ -849,7 +909,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                 }
             }
             // else
-            return GetValue(data, ganttChartView.InterruptionsMember, new InterruptionCollection());
+            return GetValue(data, interruptionsMember, new InterruptionCollection());
         }
 
         static void AddInterruption(object data, GanttChartView ganttChartView, double position, double duration)
