@@ -1126,7 +1126,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				// Min must stay below Max and Max above Min. To move the range from 0 to 150 over
 				// to 200 to 300, set Max to 300 first and then Min to 200.
 				if (value >= MaximumPercentValue)
-					throw new ArgumentOutOfRangeException("MaximumPercentValue");
+					throw new ArgumentOutOfRangeException("MinimumPercentValue");
 
 				minimumPercentValue = value;
 				Rebuild();
@@ -2199,8 +2199,8 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 					int newCount = oldCount + count;
 					// The loop walks down from the end, so each cache[i - count] is read before
 					// its slot is overwritten. Example: inserting one row at index 1 with
-					// data.Count 4 visits i = 4 and then 3, copying entry 3 to 4 and entry 2 to 3.
-					for (int i = newCount; --i > index + count; )
+					// data.Count 4 visits i = 4, 3 and 2, copying entries 3, 2 and 1 one slot up.
+					for (int i = newCount; --i >= index + count; )
 					{
 						cache.Remove(i);
 						if (cache.ContainsKey(i - count))
