@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using DalvoZa.ProjectDataControlLibrary;
+using DalvoZa.ProjectDataControlLibrary.ResourceLoad;
 
 namespace GanttChartExample
 {
@@ -59,11 +60,25 @@ namespace GanttChartExample
 			ganttChartView.AvailableInterruptionTypes.AddRange(new[] { 4d, 8d });
 			ganttChartView.DataSource = tasks;
 
+			// Under the Gantt chart, the hourly load of one resource from the same tasks. Created from this
+			// assembly, it shows the licensing stand-in's "not licensed" notice first: answer OK.
+			var resourceLoadChartView = new ResourceLoadChartView();
+			resourceLoadChartView.Dock = DockStyle.Bottom;
+			resourceLoadChartView.Height = 200;
+			resourceLoadChartView.IndentLevelMember = "IndentLevel";
+			resourceLoadChartView.StartMember = "Start";
+			resourceLoadChartView.WorkMember = "Work";
+			resourceLoadChartView.CompletedWorkMember = "CompletedWork";
+			resourceLoadChartView.ResourcesMember = "Resources";
+			resourceLoadChartView.ResourceName = "Anna";
+			resourceLoadChartView.DataSource = tasks;
+
 			var form = new Form();
 			form.Text = "Gantt chart example";
 			form.Width = 1000;
-			form.Height = 600;
+			form.Height = 700;
 			form.Controls.Add(ganttChartView);
+			form.Controls.Add(resourceLoadChartView);
 			return form;
 		}
 	}
