@@ -54,6 +54,9 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 					answer.Tick += (sender, e) => AnswerNotice();
 					answer.Start();
 					View = new ResourceLoadChartView();
+					// The rebuild that the constructor started asynchronously ends first, so that
+					// the synchronous rebuilds after loading are not dropped while it runs.
+					GanttChartHost.Settle();
 				}
 				View.UseAsynchronousOperations = false;
 				View.Dock = DockStyle.Fill;
@@ -69,15 +72,8 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				View.InnerControlsLoaded += (sender, e) => loaded = true;
 				Form.Controls.Add(View);
 				Form.Show();
-				Pump(() => loaded);
-				// The constructor's rebuild runs in the background, and a synchronous rebuild asked for
-				// meanwhile is dropped: rebuild until one runs, seen as its layout putting back the area.
-				Pump(() =>
-				{
-					View.ResourceLoadChartArea.Left = -1;
-					View.RebindSynchronously();
-					return View.ResourceLoadChartArea.Left > 0;
-				});
+				GanttChartHost.Pump(() => loaded);
+				GanttChartHost.Settle();
 			}
 
 			// Closes the open message box as its OK button would, keeping the text it shows.
@@ -94,17 +90,6 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 						ok.PerformClick();
 					else
 						open.Close();
-				}
-			}
-
-			public static void Pump(Func<bool> done)
-			{
-				var timeout = DateTime.Now.AddSeconds(10);
-				while (!done())
-				{
-					Assert.True(DateTime.Now < timeout, "timed out waiting for the view");
-					Application.DoEvents();
-					System.Threading.Thread.Sleep(5);
 				}
 			}
 
