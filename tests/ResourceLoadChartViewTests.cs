@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using DalvoZa.ProjectDataControlLibrary.ResourceLoad;
 using Xunit;
+using static DalvoZa.ProjectDataControlLibrary.Tests.GanttChartHost;
 
 namespace DalvoZa.ProjectDataControlLibrary.Tests
 {
@@ -13,28 +14,9 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 
 	public class ResourceLoadChartViewTests
 	{
-		/// <summary>
-		/// A task as a form binds it: plain properties, resources as text.
-		/// </summary>
-		public class PlanTask
+		static TestTask Plan(string name, int level, DateTime start, double work, string resources, double completedWork = 0)
 		{
-			public string Name { get; set; }
-			public int IndentLevel { get; set; }
-			public DateTime Start { get; set; }
-			public double Work { get; set; }
-			public double CompletedWork { get; set; }
-			public string Resources { get; set; }
-		}
-
-		// Monday 14 Dec 2026 at the given hour; the default schedule works 08-12 and 13-17.
-		static DateTime Mon(int hour)
-		{
-			return new DateTime(2026, 12, 14).AddHours(hour);
-		}
-
-		static PlanTask Plan(string name, int level, DateTime start, double work, string resources, double completedWork = 0)
-		{
-			return new PlanTask { Name = name, IndentLevel = level, Start = start, Work = work, CompletedWork = completedWork, Resources = resources };
+			return new TestTask { Name = name, IndentLevel = level, Start = start, Work = work, CompletedWork = completedWork, Resources = resources };
 		}
 
 		/// <summary>
@@ -47,7 +29,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			public readonly ResourceLoadChartView View;
 			public readonly List<string> Notices = new List<string>();
 
-			public Harness(BindingList<PlanTask> tasks, string resourceName)
+			public Harness(BindingList<TestTask> tasks, string resourceName)
 			{
 				using (var answer = new Timer { Interval = 20 })
 				{
@@ -56,7 +38,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 					View = new ResourceLoadChartView();
 					// The rebuild that the constructor started asynchronously ends first, so that
 					// the synchronous rebuilds after loading are not dropped while it runs.
-					GanttChartHost.Settle();
+					Settle();
 				}
 				View.UseAsynchronousOperations = false;
 				View.Dock = DockStyle.Fill;
@@ -65,15 +47,15 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				View.WorkMember = "Work";
 				View.CompletedWorkMember = "CompletedWork";
 				View.ResourcesMember = "Resources";
-				View.CurrentDate = Mon(0);
+				View.CurrentDate = Monday(0);
 				View.ResourceName = resourceName;
 				View.DataSource = tasks;
 				bool loaded = false;
 				View.InnerControlsLoaded += (sender, e) => loaded = true;
 				Form.Controls.Add(View);
 				Form.Show();
-				GanttChartHost.Pump(() => loaded);
-				GanttChartHost.Settle();
+				Pump(() => loaded);
+				Settle();
 			}
 
 			// Closes the open message box as its OK button would, keeping the text it shows.
@@ -118,13 +100,13 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		const ResourceLoadChartHitTestType Overload = ResourceLoadChartHitTestType.WorkOverloadArea;
 		const ResourceLoadChartHitTestType Completed = ResourceLoadChartHitTestType.CompletedWorkArea;
 
-		static BindingList<PlanTask> Project()
+		static BindingList<TestTask> Project()
 		{
-			return new BindingList<PlanTask>
+			return new BindingList<TestTask>
 			{
-				Plan("Project", 0, Mon(8), 16, "Anna, Dora"),
-				Plan("Plan", 1, Mon(8), 4, "Anna", 2),
-				Plan("Draft", 1, Mon(8), 8, "Anna, Ben"),
+				Plan("Project", 0, Monday(8), 16, "Anna, Dora"),
+				Plan("Plan", 1, Monday(8), 4, "Anna", 2),
+				Plan("Draft", 1, Monday(8), 8, "Anna, Ben"),
 			};
 		}
 
@@ -135,15 +117,15 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			{
 				// 08-12: Plan and Draft overlap (200%, over the 150% top), Plan's first two hours done.
 				foreach (int hour in new[] { 8, 9 })
-					Assert.Equal(new[] { Overload, Completed }, harness.Bars(Mon(hour)));
+					Assert.Equal(new[] { Overload, Completed }, harness.Bars(Monday(hour)));
 				foreach (int hour in new[] { 10, 11 })
-					Assert.Equal(new[] { Overload, Load }, harness.Bars(Mon(hour)));
+					Assert.Equal(new[] { Overload, Load }, harness.Bars(Monday(hour)));
 				// 13-17: Draft alone, 100%; the parent counts only once ExcludeParentTasks is off.
 				foreach (int hour in new[] { 13, 14, 15, 16 })
-					Assert.Equal(new[] { None, Load }, harness.Bars(Mon(hour)));
-				Assert.Equal(150m, harness.At(Mon(13), 0).PercentValue);
+					Assert.Equal(new[] { None, Load }, harness.Bars(Monday(hour)));
+				Assert.Equal(150m, harness.At(Monday(13), 0).PercentValue);
 				harness.View.ExcludeParentTasks = false;
-				Assert.Equal(new[] { Overload, Load }, harness.Bars(Mon(13)));
+				Assert.Equal(new[] { Overload, Load }, harness.Bars(Monday(13)));
 			}
 		}
 
@@ -157,7 +139,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Assert.Equal("Anna", comboBox.SelectedItem);
 				comboBox.SelectedItem = "Ben";
 				Assert.Equal("Ben", harness.View.ResourceName);
-				Assert.Equal(new[] { None, Load }, harness.Bars(Mon(8)));
+				Assert.Equal(new[] { None, Load }, harness.Bars(Monday(8)));
 				harness.View.ExcludeParentTasks = false;
 				Assert.Equal(new[] { "Anna", "Ben", "Dora" }, comboBox.Items.Cast<string>());
 			}
@@ -180,7 +162,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Assert.Equal(100m, view.ResourceLoadScaleAreaHitTest(0, height).PercentValue);
 				Assert.Equal(200m, Math.Round(view.ResourceLoadScaleAreaHitTest(0, height / 2).PercentValue));
 				// 200% now lies half way up: the overload bar (200% over 100%) starts there.
-				Assert.Equal(new[] { None, Overload }, new[] { harness.At(Mon(8), harness.Height / 2 - 2).Type, harness.At(Mon(8), harness.Height / 2 + 2).Type });
+				Assert.Equal(new[] { None, Overload }, new[] { harness.At(Monday(8), harness.Height / 2 - 2).Type, harness.At(Monday(8), harness.Height / 2 + 2).Type });
 			}
 		}
 
@@ -190,20 +172,20 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			using (var harness = new Harness(Project(), "Anna"))
 			{
 				var view = harness.View;
-				int x = (int)view.GetXCoordinate(Mon(13)) + 1;
+				int x = (int)view.GetXCoordinate(Monday(13)) + 1;
 				var primary = view.ResourceLoadChartHeaderHitTest(x, 1);
 				var secondary = view.ResourceLoadChartHeaderHitTest(x, view.ResourceLoadChartHeader.Height - 2);
 				Assert.Equal(ResourceLoadChartHitTestType.PrimaryTimeScaleArea, primary.Type);
 				Assert.Equal(ResourceLoadChartHitTestType.SecondaryTimeScaleArea, secondary.Type);
-				Assert.Equal(Mon(13), secondary.DateTime.Date.AddHours(secondary.DateTime.Hour));
+				Assert.Equal(Monday(13), secondary.DateTime.Date.AddHours(secondary.DateTime.Hour));
 				// Weeks: 3 pixels an hour, 8 shown hours a day; Days: 20 pixels an hour.
-				Assert.Equal(new[] { 0f, 3f, 24f }, new[] { view.GetXCoordinate(Mon(8)), view.GetXCoordinate(Mon(9)), view.GetXCoordinate(Mon(24 + 8)) });
+				Assert.Equal(new[] { 0f, 3f, 24f }, new[] { view.GetXCoordinate(Monday(8)), view.GetXCoordinate(Monday(9)), view.GetXCoordinate(Monday(24 + 8)) });
 				view.ScaleType = ScaleType.Days;
-				Assert.Equal(20f, view.GetXCoordinate(Mon(9)));
-				Assert.Equal(new[] { Overload, Completed }, harness.Bars(Mon(9)));
+				Assert.Equal(20f, view.GetXCoordinate(Monday(9)));
+				Assert.Equal(new[] { Overload, Completed }, harness.Bars(Monday(9)));
 				// Moving on a day moves Monday off the chart and Tuesday to its start.
-				view.CurrentDate = Mon(24);
-				Assert.Equal(0f, view.GetXCoordinate(Mon(24 + 8)));
+				view.CurrentDate = Monday(24);
+				Assert.Equal(0f, view.GetXCoordinate(Monday(24 + 8)));
 			}
 		}
 
@@ -220,20 +202,20 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		[Fact]
 		public void BoundListChangesUpdateLoads()
 		{
-			var tasks = new BindingList<PlanTask> { Plan("Draft", 0, Mon(8), 8, "Anna"), Plan("Review", 0, Mon(8), 8, "Ben") };
+			var tasks = new BindingList<TestTask> { Plan("Draft", 0, Monday(8), 8, "Anna"), Plan("Review", 0, Monday(8), 8, "Ben") };
 			using (var harness = new Harness(tasks, "Anna"))
 			{
-				Assert.Equal(new[] { None, Load }, harness.Bars(Mon(8)));
+				Assert.Equal(new[] { None, Load }, harness.Bars(Monday(8)));
 				// Inserted before the others: the cached tasks move down with their items.
-				tasks.Insert(0, Plan("Plan", 0, Mon(8), 4, "Anna"));
-				Assert.Equal(new[] { Overload, Load }, harness.Bars(Mon(8)));
-				Assert.Equal(new[] { None, Load }, harness.Bars(Mon(13)));
-				tasks[0] = Plan("Plan", 0, Mon(13), 4, "Anna");
-				Assert.Equal(new[] { None, Load }, harness.Bars(Mon(8)));
-				Assert.Equal(new[] { Overload, Load }, harness.Bars(Mon(13)));
+				tasks.Insert(0, Plan("Plan", 0, Monday(8), 4, "Anna"));
+				Assert.Equal(new[] { Overload, Load }, harness.Bars(Monday(8)));
+				Assert.Equal(new[] { None, Load }, harness.Bars(Monday(13)));
+				tasks[0] = Plan("Plan", 0, Monday(13), 4, "Anna");
+				Assert.Equal(new[] { None, Load }, harness.Bars(Monday(8)));
+				Assert.Equal(new[] { Overload, Load }, harness.Bars(Monday(13)));
 				tasks.RemoveAt(1);
-				Assert.Equal(new[] { None, None }, harness.Bars(Mon(8)));
-				Assert.Equal(new[] { None, Load }, harness.Bars(Mon(13)));
+				Assert.Equal(new[] { None, None }, harness.Bars(Monday(8)));
+				Assert.Equal(new[] { None, Load }, harness.Bars(Monday(13)));
 			}
 		}
 	}
