@@ -284,14 +284,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 		private void loadControlsTimer_Tick(object sender, EventArgs e)
 		{
-			// Loading runs once: LoadControls sets BorderStyle, whose new handle raises Load again,
-			// and that tick finds the controls loaded (wired twice, one press would start two
-			// drags). The tasks that DataBind's checks cached as they wrote are then read again.
+			// Stopped first so that loading runs once.
 			loadControlsTimer.Stop();
-			if (SplitContainer != null)
-				return;
 			LoadControls();
-			Rebind();
 			OnInnerControlsLoaded();
 		}
 
@@ -963,6 +958,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.Name = "GanttChartView";
 			this.Size = new System.Drawing.Size(640, 320);
 			this.Load += new System.EventHandler(this.GanttChartView_Load);
