@@ -867,9 +867,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 		}
 
 		/// <summary>
-		/// Gets a part of the row's task bar in chart area coordinates: -2 for the whole bar, -1
-		/// for its completed work, and 0, 1, ... for its work segments. A part that the row does
-		/// not show has zero width.
+		/// Gets a part of the row's task bar in chart area coordinates: -2 for the whole bar and 0, 1,
+		/// ... for its work segments. A part that the row does not show, and part -1, which no
+		/// caller reads, have zero width.
 		/// </summary>
 		protected virtual Rectangle GetTaskBounds(int rowIndex, int partIndex)
 		{
@@ -877,17 +877,15 @@ namespace DalvoZa.ProjectDataControlLibrary
 			{
 				object item = Task.GetDataItem(this, data, rowIndex);
 				var parts = new List<Rectangle>();
-				foreach (Rectangle rectangle in (partIndex == -1 ? completedWorkRectangles : workRectangles).Keys)
-				{
-					Task task = (partIndex == -1 ? completedWorkRectangles : workRectangles)[rectangle];
-					if (item != null && task.Data == item)
+				foreach (Rectangle rectangle in workRectangles.Keys)
+					if (item != null && workRectangles[rectangle].Data == item)
 						parts.Add(rectangle);
-				}
 				if (partIndex >= 0)
 					return partIndex < parts.Count ? parts[partIndex] : Rectangle.Empty;
 				Rectangle bounds = Rectangle.Empty;
-				foreach (Rectangle part in parts)
-					bounds = bounds.IsEmpty ? part : Rectangle.Union(bounds, part);
+				if (partIndex == -2)
+					foreach (Rectangle part in parts)
+						bounds = bounds.IsEmpty ? part : Rectangle.Union(bounds, part);
 				return bounds;
 			}
 		}

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -69,6 +71,12 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		}
 
 		public TasksTreeGrid Grid { get { return View.TasksTreeGrid; } }
+
+		/// <summary>The first rectangle of a row's task bar in the chart area.</summary>
+		public static Rectangle Bar(GanttChartView view, int rowIndex)
+		{
+			return view.GetVisibleTaskRectangles(rowIndex).First();
+		}
 
 		/// <summary>
 		/// Runs the message loop until the condition holds, failing after ten seconds.

@@ -33,11 +33,6 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
 		}
 
-		static Rectangle Bar(GanttChartView view, int rowIndex)
-		{
-			return view.GetVisibleTaskRectangles(rowIndex).First();
-		}
-
 		/// <summary>
 		/// Presses the left button at the path's first point (area coordinates), moves along the
 		/// path in steps and releases at its last point.

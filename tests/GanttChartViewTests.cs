@@ -22,11 +22,6 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 			};
 		}
 
-		static Rectangle Bar(GanttChartView view, int rowIndex)
-		{
-			return view.GetVisibleTaskRectangles(rowIndex).First();
-		}
-
 		static Bitmap DrawArea(GanttChartView view)
 		{
 			var bitmap = new Bitmap(view.GanttChartArea.Width, view.GanttChartArea.Height);
