@@ -69,6 +69,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                         else if (hasWorkingDaytime || (ShowNonworkingDaytime && isWorkingDay))
                             show = true;
                         DateTime hourDateTime = date.AddHours(i);
+                        // Hours before the given time, as before a printed strip's first hour, are not shown.
+                        if (hourDateTime < currentDate) show = false;
                         // Every hour gets a position, shown or not. A hidden hour takes the
                         // position the next shown hour will have, so any time in hidden hours maps
                         // onto the start of the following shown hour. With HourScale 10, if hours

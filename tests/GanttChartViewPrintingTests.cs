@@ -26,7 +26,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 
 		/// <summary>
 		/// Draws on a white bitmap of the size; gives the leftmost x of the bars' colour (-1 where
-		/// there is none) and the number of pixels drawn.
+		/// there is none), the number of pixels drawn and the rightmost x of the bars' colour.
 		/// </summary>
 		static int[] Draw(Size size, Action<Graphics> draw)
 		{
@@ -39,7 +39,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				}
 				var pixels = (from x in Enumerable.Range(0, size.Width) from y in Enumerable.Range(0, size.Height) select new { x, color = bitmap.GetPixel(x, y).ToArgb() }).ToList();
 				var bars = pixels.Where(p => p.color == Color.LightSteelBlue.ToArgb()).Select(p => p.x).DefaultIfEmpty(-1);
-				return new[] { bars.Min(), pixels.Count(p => p.color != Color.White.ToArgb()) };
+				return new[] { bars.Min(), pixels.Count(p => p.color != Color.White.ToArgb()), bars.Max() };
 			}
 		}
 
@@ -71,6 +71,32 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 
 				Assert.Equal(Draw(page.Size, g => view.PrintPage(0, g, page)), Draw(page.Size, g => view.DrawTasksTreeGrid(g, page.Size)));
 				Assert.Equal(pages[2 * across], Draw(page.Size, g => view.DrawGanttChart(g, page.Size)));
+			}
+		}
+
+		[Fact]
+		public void ChartStripsAfterTheFirstStartAtTheirFirstHour()
+		{
+			// Two working days of A and, from 15:00 on the second, two hours of B.
+			using (var host = new GanttChartHost(v => v.HourScale = 10, new TestTask { Name = "A", Start = Monday(8), Work = 16 }, new TestTask { Name = "B", Start = Monday(24 + 15), Work = 2 }))
+			{
+				var view = host.View;
+				int left = host.Grid.RowHeadersWidth;
+				// A strip holds twelve hours and a page one row: Monday and Tuesday morning on the
+				// first strip, Tuesday from 13:00, after the lunch break, on the second.
+				var page = new Rectangle(0, 0, left + 125, host.Grid.ColumnHeadersHeight + host.Grid.Rows[0].Height);
+				Assert.Equal(2, view.GetPrintableGanttChartPagesHorizontalCount(page.Width));
+				var a1 = Draw(page.Size, g => view.PrintGanttChartPage(0, 0, g, page));
+				var a2 = Draw(page.Size, g => view.PrintGanttChartPage(1, 0, g, page));
+				var b2 = Draw(page.Size, g => view.PrintGanttChartPage(1, 1, g, page));
+
+				// A fills the first strip and its last four hours open the second; B starts two
+				// hours into the second.
+				Assert.InRange(a1[0], left, left + 2);
+				Assert.InRange(a1[2], page.Width - 2, page.Width);
+				Assert.InRange(a2[0], left, left + 2);
+				Assert.InRange(a2[2], left + 40 - 2, left + 40);
+				Assert.InRange(b2[0], left + 20, left + 22);
 			}
 		}
 
