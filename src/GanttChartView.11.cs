@@ -132,7 +132,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 					e.Effect = DragDropEffects.Scroll;
 					return;
 				}
-				if (pt.Y > GanttChartArea.Height * (1F - dragDropScrollDistancePercent) && GanttChartVerticalScrollBar.Value <= GanttChartVerticalScrollBar.Maximum - GanttChartVerticalScrollBar.SmallChange)
+				if (pt.Y > GanttChartArea.Height * (1F - dragDropScrollDistancePercent) && GanttChartVerticalScrollBar.Value <= GanttChartVerticalScrollBar.Maximum - GanttChartVerticalScrollBar.LargeChange + 1 - GanttChartVerticalScrollBar.SmallChange)
 				{
 					lastDragOverTime = dateTimeNow;
 					GanttChartVerticalScrollBar.Value += GanttChartVerticalScrollBar.SmallChange;

@@ -184,6 +184,34 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		}
 
 		[Fact]
+		public void DraggingToTheBottomEdgeScrollsOnlyWhatDoesNotFit()
+		{
+			using (var host = new GanttChartHost(Enumerable.Range(1, 7).Select(i => new TestTask { Name = "T" + i, Start = Wednesday, Work = 8 }).ToArray()))
+			{
+				var view = host.View;
+				var area = view.GanttChartArea;
+				// A bar held for a while at the bottom edge, then dropped there.
+				Action<int> dragDown = rowIndex =>
+				{
+					var bar = Middle(Bar(view, rowIndex));
+					var edge = new Point(bar.X, area.Height - 5);
+					Drag(area, bar, edge, edge + new Size(0, 1), edge, edge + new Size(0, 1), edge);
+				};
+				dragDown(4);
+				Assert.Equal(0, view.GanttChartVerticalScrollBar.Value);
+				var docs = Middle(Bar(view, 4));
+				Assert.Equal(4, view.GanttChartAreaHitTest(docs.X, docs.Y).RowIndex);
+
+				// Rows past the view's end are scrolled into it.
+				foreach (var i in Enumerable.Range(8, 30))
+					host.Tasks.Add(new TestTask { Name = "T" + i, Start = Wednesday, Work = 8 });
+				Settle();
+				dragDown(0);
+				Assert.True(view.GanttChartVerticalScrollBar.Value > 0);
+			}
+		}
+
+		[Fact]
 		public void RightClickingADependencyLineDeletesIt()
 		{
 			using (var host = new GanttChartHost(
