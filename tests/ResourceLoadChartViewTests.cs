@@ -146,6 +146,23 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		}
 
 		[Fact]
+		public void PickedResourceStaysPickedWhenAnEarlierNameGoes()
+		{
+			var tasks = new BindingList<TestTask> { Plan("Draft", 0, Monday(8), 4, "Mia"), Plan("Review", 0, Monday(13), 4, "Tom"), Plan("Call", 0, Monday(8), 4, "Tom, Eve") };
+			using (var harness = new Harness(tasks, "Mia"))
+			{
+				var comboBox = harness.View.AvailableResourcesComboBox;
+				comboBox.SelectedItem = "Tom";
+				tasks.RemoveAt(2);
+				Assert.Equal(new[] { "Mia", "Tom" }, comboBox.Items.Cast<string>());
+				Assert.Equal("Tom", comboBox.SelectedItem);
+				Assert.Equal("Tom", harness.View.ResourceName);
+				Assert.Equal(new[] { None, None }, harness.Bars(Monday(8)));
+				Assert.Equal(new[] { None, Load }, harness.Bars(Monday(13)));
+			}
+		}
+
+		[Fact]
 		public void PercentBoundsRejectCrossingValues()
 		{
 			using (var harness = new Harness(Project(), "Anna"))

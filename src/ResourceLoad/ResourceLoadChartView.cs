@@ -2345,6 +2345,9 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 
 			if (availableResourcesComboBox != null)
 			{
+				// Removing an item may raise SelectedIndexChanged and pick another name, so the
+				// name picked before the upkeep is the one selected after it.
+				string pickedResourceName = ResourceName;
 				List<string> availableResourcesList = new List<string>();
 				foreach (string resource in AvailableResources)
 				{
@@ -2363,9 +2366,13 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 
 				availableResourcesComboBox.Enabled = availableResourcesComboBox.Items.Count > 0;
 				// Assigning SelectedItem raises SelectedIndexChanged and sets ResourceName. The
-				// ResourceName setter returns on an equal value, which ends the cycle.
-				if (!string.IsNullOrEmpty(ResourceName) && availableResourcesComboBox.Items.Contains(ResourceName))
-					availableResourcesComboBox.SelectedItem = ResourceName;
+				// ResourceName setter returns on an equal value, which ends the cycle. When the picked
+				// item already sits at the selected index, no event is raised, so the name is set too.
+				if (!string.IsNullOrEmpty(pickedResourceName) && availableResourcesComboBox.Items.Contains(pickedResourceName))
+				{
+					availableResourcesComboBox.SelectedItem = pickedResourceName;
+					ResourceName = pickedResourceName;
+				}
 			}
 
 			Repaint();
