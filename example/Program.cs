@@ -1,25 +1,11 @@
 using System;
-using System.ComponentModel;
+using System.Data;
 using System.Windows.Forms;
 using DalvoZa.ProjectDataControlLibrary;
 using DalvoZa.ProjectDataControlLibrary.ResourceLoad;
 
 namespace GanttChartExample
 {
-	/// <summary>
-	/// A task as the example binds it: every member is a plain property.
-	/// </summary>
-	public class SampleTask
-	{
-		public string Name { get; set; }
-		public int IndentLevel { get; set; }
-		public DateTime Start { get; set; }
-		public double Work { get; set; }
-		public double CompletedWork { get; set; }
-		public string Predecessors { get; set; }
-		public string Resources { get; set; }
-	}
-
 	static class Program
 	{
 		[STAThread]
@@ -36,17 +22,23 @@ namespace GanttChartExample
 				monday = monday.AddDays(1);
 			monday = monday.AddHours(8);
 
-			var tasks = new BindingList<SampleTask>
-			{
-				new SampleTask { Name = "Website", IndentLevel = 0 },
-				new SampleTask { Name = "Design", IndentLevel = 1 },
-				new SampleTask { Name = "Sketches", IndentLevel = 2, Start = monday, Work = 12, CompletedWork = 12, Resources = "Anna" },
-				new SampleTask { Name = "Review", IndentLevel = 2, Start = monday, Work = 4, CompletedWork = 2, Predecessors = "3", Resources = "Anna, Ben" },
-				new SampleTask { Name = "Build", IndentLevel = 1 },
-				new SampleTask { Name = "Pages", IndentLevel = 2, Start = monday, Work = 24, CompletedWork = 6, Predecessors = "4", Resources = "Ben" },
-				new SampleTask { Name = "Tests", IndentLevel = 2, Start = monday, Work = 8, Predecessors = "6SS+4", Resources = "Carl" },
-				new SampleTask { Name = "Launch", IndentLevel = 1, Start = monday, Work = 0, Predecessors = "6, 7" },
-			};
+			// A table reports every edit of its rows, so edits in either control reschedule the tasks.
+			var tasks = new DataTable();
+			tasks.Columns.Add("Name");
+			tasks.Columns.Add("IndentLevel", typeof(int));
+			tasks.Columns.Add("Start", typeof(DateTime));
+			tasks.Columns.Add("Work", typeof(double));
+			tasks.Columns.Add("CompletedWork", typeof(double));
+			tasks.Columns.Add("Predecessors");
+			tasks.Columns.Add("Resources");
+			tasks.Rows.Add("Website", 0);
+			tasks.Rows.Add("Design", 1);
+			tasks.Rows.Add("Sketches", 2, monday, 12, 12, null, "Anna");
+			tasks.Rows.Add("Review", 2, monday, 4, 2, "3", "Anna, Ben");
+			tasks.Rows.Add("Build", 1);
+			tasks.Rows.Add("Pages", 2, monday, 24, 6, "4", "Ben");
+			tasks.Rows.Add("Tests", 2, monday, 8, 0, "6SS+4", "Carl");
+			tasks.Rows.Add("Launch", 1, monday, 0, 0, "6, 7");
 
 			var ganttChartView = new GanttChartView();
 			ganttChartView.Dock = DockStyle.Fill;
