@@ -340,6 +340,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 			if (p.X >= 0 && p.Y >= 0 && p.X < GanttChartArea.Width && p.Y < GanttChartArea.Height)
 			{
 				mouseLeaveTimer.Interval = 1000;
+				mouseLeaveTimer.Tick -= new EventHandler(mouseLeaveTimer_Tick);
 				mouseLeaveTimer.Tick += new EventHandler(mouseLeaveTimer_Tick);
 				mouseLeaveTimer.Start();
 			}
@@ -358,6 +359,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 		{
 			mouseLeaveTimer.Stop();
 			toolTip.Hide(GanttChartArea);
+			lastToolTip = null;
+			lastToolTipX = lastToolTipY = int.MinValue;
 		}
 
 		private void GanttChartArea_MouseMove(object sender, MouseEventArgs e)

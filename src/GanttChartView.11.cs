@@ -534,10 +534,11 @@ namespace DalvoZa.ProjectDataControlLibrary
 											lastFinish = finish;
 									}
 							}
-							lastFinish = Schedule.GetFinish(lastFinish.Value, predecessor.Lag);
-							if (lastFinish.Value > currentTask.Start)
+							// Each successor waits for its own lag alone, so the shared finish stays as it is.
+							var laggedFinish = Schedule.GetFinish(lastFinish.Value, predecessor.Lag);
+							if (laggedFinish > currentTask.Start)
 							{
-								currentTask.Start = Schedule.GetStart(lastFinish.Value);
+								currentTask.Start = Schedule.GetStart(laggedFinish);
 								// A moved successor pushes its own successors in turn.
 								CheckDependentTasks(currentRowIndex);
 								if (AutoManageParentTasks)
@@ -545,9 +546,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 									foreach (var parentChildRowIndex in TasksTreeGrid.GetAllLevelsChildRowsIndexes(currentRowIndex))
 									{
 										var taskChild = GetDependencyTask(parentChildRowIndex);
-										if (lastFinish.Value > taskChild.Start)
+										if (laggedFinish > taskChild.Start)
 										{
-											taskChild.Start = Schedule.GetStart(lastFinish.Value);
+											taskChild.Start = Schedule.GetStart(laggedFinish);
 											CheckDependentTasks(parentChildRowIndex);
 										}
 									}
@@ -641,7 +642,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 						// E.g. removing 2 rows at 5 (difference -2): links to 5 and 6 are dropped,
 						// 7 becomes 5. Inserting 1 row at 3: 3 becomes 4, 4 becomes 5.
 						var newValue = updateDifference < 0 && value >= startRowIndex && value < startRowIndex - updateDifference ? -1 : value + updateDifference;
-						if (newValue >= 0 && value < RowCount)
+						if (newValue >= 0 && newValue < RowCount)
 							task.AddPredecessor(newValue, dependencyType);
 					}
 				}

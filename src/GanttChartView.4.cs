@@ -614,7 +614,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 							// run along Y + Height goes back out to X + Width.
 							if (((rectangle.Width - ExtraWidth >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width - ExtraWidth) || (rectangle.Width - ExtraWidth < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width - ExtraWidth)) && Math.Abs(rectangle.Y - y) < d
 								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width - ExtraWidth - x) < d
-								|| ((rectangle.Width - ExtraWidth >= 0 && x >= rectangle.X + rectangle.Width - ExtraWidth && x <= rectangle.X + rectangle.Width) || (rectangle.Width - ExtraWidth < 0 && x <= rectangle.X + rectangle.Width - ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < d) {
+								|| ((ExtraWidth >= 0 && x >= rectangle.X + rectangle.Width - ExtraWidth && x <= rectangle.X + rectangle.Width) || (ExtraWidth < 0 && x <= rectangle.X + rectangle.Width - ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < d) {
 								hit = true;
 							}
 							break;
@@ -624,7 +624,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 							// back from there to X + Width.
 							if (((rectangle.Width + ExtraWidth >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width + ExtraWidth) || (rectangle.Width + ExtraWidth < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width + ExtraWidth)) && Math.Abs(rectangle.Y - y) < d
 								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width + ExtraWidth - x) < d
-								|| ((rectangle.Width + ExtraWidth >= 0 && x >= rectangle.X + rectangle.Width + ExtraWidth && x <= rectangle.X + rectangle.Width) || (rectangle.Width + ExtraWidth < 0 && x <= rectangle.X + rectangle.Width + ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < d) {
+								|| ((ExtraWidth <= 0 && x >= rectangle.X + rectangle.Width + ExtraWidth && x <= rectangle.X + rectangle.Width) || (ExtraWidth > 0 && x <= rectangle.X + rectangle.Width + ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < d) {
 								hit = true;
 							}
 							break;

@@ -566,7 +566,11 @@ namespace DalvoZa.ProjectDataControlLibrary
 			var offset = Math.Min(4, Math.Min(w, h));
 			var rectangle = new RectangleF(x + offset / 2, y + offset / 2, w - offset, h - offset);
 			Brush brush = new SolidBrush(TasksTreeGrid.ForeColor);
-			graphics.DrawString(text, new Font(TasksTreeGrid.Font, bold ? FontStyle.Bold : FontStyle.Regular), brush, rectangle, format);
+			Font font = new Font(TasksTreeGrid.Font, bold ? FontStyle.Bold : FontStyle.Regular);
+			graphics.DrawString(text, font, brush, rectangle, format);
+			font.Dispose();
+			brush.Dispose();
+			format.Dispose();
 		}
 
 		private void DrawGanttHeader(Graphics graphics, RectangleF clipRectangle, Pen lightPen, Pen darkPen)
@@ -792,6 +796,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 					}
 				}
 			}
+			brushForeColor.Dispose();
 		}
 		#endregion
 	}

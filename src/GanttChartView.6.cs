@@ -128,11 +128,12 @@ namespace DalvoZa.ProjectDataControlLibrary
                 parentLinePen.DashStyle = DashStyle.Dot;
                 for (int i = firstVisibleRowIndex; i < lastVisibleRowIndex; i++)
                 {
-                    if (IsRowVisible(i))
+                    if (!IsRowVisible(i))
                         continue;
                     var y = GetPreviousDisplayedRowsHeight(i, firstVisibleRowIndex);
                     g.DrawLine(parentLinePen, 0, y, clipRectangle.Width, y);
                 }
+                parentLinePen.Dispose();
 
                 // Layers are painted back to front: planned values, actual interruptions, critical
                 // remainders, actual bars, progress, images, dependency lines, markers, the now
@@ -656,6 +657,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                     g.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                             }
+                            pen.Dispose();
                         }
                     }
 			    }
@@ -755,6 +757,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             }
                         }
                     }
+                    defaultStringBrush.Dispose();
                 }
             }
         }

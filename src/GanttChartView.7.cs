@@ -810,6 +810,11 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         protected virtual void ResetFonts()
         {
+            if (!this.AutoManageParentTaskFont)
+            {
+                return;
+            }
+
             resetFontsTimer.Stop();
 
             // -1 stands for all rows. Once -1 is queued, single row indexes are not added, because

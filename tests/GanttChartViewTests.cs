@@ -62,6 +62,9 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 					Assert.True(bitmap.GetPixel(design.X + 6, middle).GetBrightness() < bitmap.GetPixel(design.Right - 4, middle).GetBrightness());
 					// The assignment label is written after the bar's end.
 					Assert.Contains(Enumerable.Range(design.Right + 4, 20), x => bitmap.GetPixel(x, middle).GetBrightness() < 0.5f);
+					// A dotted line separates each shown row from the one above it.
+					int rowTop = view.GetYCoordinate(2);
+					Assert.True(Enumerable.Range(bitmap.Width - 100, 90).Count(x => bitmap.GetPixel(x, rowTop).GetBrightness() < 0.3f) > 20);
 				}
 			}
 		}
@@ -118,9 +121,21 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		}
 
 		[Fact]
+		public void ParentRowsAreBoldWhileFontsAreManaged()
+		{
+			Func<GanttChartHost, bool[]> bold = host => new[] { 0, 1 }.Select(i => host.Grid.Rows[i].Cells[0].Style.Font != null && host.Grid.Rows[i].Cells[0].Style.Font.Bold).ToArray();
+			using (var host = new GanttChartHost(Project()))
+				Assert.Equal(new[] { true, false }, bold(host));
+			using (var host = new GanttChartHost(v => v.AutoManageParentTaskFont = false, Project()))
+				Assert.Equal(new[] { false, false }, bold(host));
+		}
+
+		[Fact]
 		public void BindingAndListEditsKeepTasksScheduled()
 		{
-			using (var host = new GanttChartHost(Project()))
+			var project = Project().ToList();
+			project.Add(new TestTask { Name = "Docs", IndentLevel = 0, Start = Monday(8), Work = 4, Predecessors = "3+4" });
+			using (var host = new GanttChartHost(project.ToArray()))
 			{
 				var tasks = host.Tasks;
 				Assert.Equal(Monday(8), tasks[0].Start);
@@ -134,6 +149,9 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Settle();
 				Assert.Equal(Monday(48 + 8), tasks[2].Start);
 				Assert.Equal(20d, tasks[0].Work);
+				// Each successor of Build waits for its own lag alone: Docs four hours after
+				// Build's finish, Wednesday 12:00, so on Thursday morning.
+				Assert.Equal(Monday(72 + 8), tasks[4].Start);
 
 				tasks.Insert(1, new TestTask { Name = "Plan", IndentLevel = 1, Start = Monday(8), Work = 2 });
 				Settle();
@@ -141,6 +159,16 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				tasks.RemoveAt(1);
 				Settle();
 				Assert.Equal("2", tasks[2].Predecessors);
+
+				// A link to the last row follows it when an earlier row goes, also when the grid has
+				// no new-row line after it.
+				host.Grid.AllowUserToAddRows = false;
+				tasks[3].Predecessors = "3, 5";
+				tasks.ResetItem(3);
+				Settle();
+				tasks.RemoveAt(1);
+				Settle();
+				Assert.Equal("2, 4", tasks[2].Predecessors);
 			}
 		}
 
@@ -182,7 +210,9 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		[Fact]
 		public void HitTestsFindBarsAndDependencyLines()
 		{
-			using (var host = new GanttChartHost(Project()))
+			var project = Project().ToList();
+			project.Add(new TestTask { Name = "Docs", IndentLevel = 1, Start = Monday(9), Work = 4, Predecessors = "2SS, 3FF" });
+			using (var host = new GanttChartHost(project.ToArray()))
 			{
 				var view = host.View;
 				var design = Bar(view, 1);
@@ -190,7 +220,7 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Assert.Equal(GanttChartHitTestType.TaskArea, hit.Type);
 				Assert.Equal(1, hit.RowIndex);
 				Assert.Equal(2d, hit.WorkPosition, 3);
-				Assert.Equal(GanttChartHitTestType.None, view.GanttChartAreaHitTest(10, view.GetYCoordinate(4) + 30).Type);
+				Assert.Equal(GanttChartHitTestType.None, view.GanttChartAreaHitTest(10, view.GetYCoordinate(5) + 30).Type);
 
 				// The link from Design's end drops into Build from above.
 				var link = view.GanttChartAreaDependencyHitTest(Bar(view, 2).X + 5, view.GetYCoordinate(2));
@@ -199,6 +229,16 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 				Assert.Equal(1, link.PredecessorRowIndex);
 				Assert.Equal(DependencyType.FinishStart, link.DependencyType);
 				Assert.Equal(-1, view.GanttChartAreaDependencyHitTest(design.X + 2, design.Y + 2).RowIndex);
+
+				// Start-start and finish-finish links end in a short run back into the bar's middle,
+				// from before its start and after its finish.
+				var docs = Bar(view, 4);
+				int docsMiddle = docs.Y + docs.Height / 2;
+				var startStart = view.GanttChartAreaDependencyHitTest(docs.X - 2, docsMiddle);
+				Assert.Equal(new[] { 4, 1 }, new[] { startStart.RowIndex, startStart.PredecessorRowIndex });
+				var finishFinish = view.GanttChartAreaDependencyHitTest(docs.Right + 2, docsMiddle);
+				Assert.Equal(new[] { 4, 2 }, new[] { finishFinish.RowIndex, finishFinish.PredecessorRowIndex });
+				Assert.Equal(DependencyType.FinishFinish, finishFinish.DependencyType);
 			}
 		}
 	}
