@@ -271,7 +271,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 			{
 				this.BorderStyle = BorderStyle.FixedSingle;
 				Controls.Add(chartCanvas = new ResourceLoadChartArea());
-				chartCanvas.Location = new Point(ResourceLoadScaleArea.Width, ClientSize.Height - ResourceLoadChartHeader.Height - bottomBar.Height);
+				chartCanvas.Location = new Point(ResourceLoadScaleArea.Width, ResourceLoadChartHeader.Height);
 				chartCanvas.Size = new Size(ClientSize.Width - ResourceLoadScaleArea.Width, ClientSize.Height - ResourceLoadChartHeader.Height - bottomBar.Height);
 				chartCanvas.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 				try
@@ -1358,7 +1358,10 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				StringFormat stringFormat = new StringFormat();
 				stringFormat.Alignment = StringAlignment.Center;
 				stringFormat.LineAlignment = StringAlignment.Center;
-				graphics.DrawString(!string.IsNullOrEmpty(ResourceName) ? ResourceName : "Resource Load Chart", ResourceLoadScaleHeader.Font, new SolidBrush(ResourceLoadScaleHeader.ForeColor), clipRectangle, stringFormat);
+				Brush brush = new SolidBrush(ResourceLoadScaleHeader.ForeColor);
+				graphics.DrawString(!string.IsNullOrEmpty(ResourceName) ? ResourceName : "Resource Load Chart", ResourceLoadScaleHeader.Font, brush, clipRectangle, stringFormat);
+				brush.Dispose();
+				stringFormat.Dispose();
 				graphics.DrawRectangle(lightPen, 1, 1, clipRectangle.Width - 1, clipRectangle.Height - 1 - 1);
 				graphics.DrawRectangle(darkPen, 0, 0, clipRectangle.Width, clipRectangle.Height - 1);
 			}
@@ -1398,6 +1401,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 			for (decimal i = MinimumPercentValue + PercentValueInterval; i <= MaximumPercentValue - PercentValueInterval; i += PercentValueInterval)
 				if (i != 100)
 					DrawScalePercent(graphics, width, height, percentValueDifference, stringFormat, usedYs, i);
+			stringFormat.Dispose();
 		}
 
 		private void DrawScaleLine(Graphics graphics, float width, float height, decimal percentValueDifference, Pen pen, decimal percent)
@@ -1430,12 +1434,17 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				string yString = string.Format("{0}%", percent);
 				float yWidth = graphics.MeasureString(yString, ResourceLoadScaleArea.Font).Width;
 				// Fills the text background so the grid line does not show through the label.
-				graphics.FillRectangle(new SolidBrush(ResourceLoadScaleArea.BackColor), width / 2 - yWidth / 2, y - ResourceLoadScaleArea.Font.Height / 2, yWidth, ResourceLoadScaleArea.Font.Height);
+				Brush backBrush = new SolidBrush(ResourceLoadScaleArea.BackColor);
+				graphics.FillRectangle(backBrush, width / 2 - yWidth / 2, y - ResourceLoadScaleArea.Font.Height / 2, yWidth, ResourceLoadScaleArea.Font.Height);
+				backBrush.Dispose();
 				// Works on a copy, so the caller's alignment, which is read in later overlap
 				// checks, stays unchanged.
 				stringFormat = new StringFormat(stringFormat);
 				stringFormat.LineAlignment = StringAlignment.Center;
-				graphics.DrawString(yString, ResourceLoadScaleArea.Font, new SolidBrush(ResourceLoadScaleArea.ForeColor), width / 2, y, stringFormat);
+				Brush foreBrush = new SolidBrush(ResourceLoadScaleArea.ForeColor);
+				graphics.DrawString(yString, ResourceLoadScaleArea.Font, foreBrush, width / 2, y, stringFormat);
+				foreBrush.Dispose();
+				stringFormat.Dispose();
 			}
 		}
 
@@ -1595,6 +1604,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							break;
 					}
 			}
+			b.Dispose();
 		}
 
 		private void DrawResourceLoad(Graphics graphics, RectangleF clipRectangle)
