@@ -133,6 +133,8 @@ namespace DalvoZa.ProjectDataControlLibrary.Tests
 		public void DifferenceToLunchBreakCountsMorningOnly()
 		{
 			Assert.Equal(2, Schedule.Default.GetDifference(Mon(10), Mon(12, 30)));
+			// Both ends inside the break: no working time lies between them.
+			Assert.Equal(0, Schedule.Default.GetDifference(Mon(12, 15), Mon(12, 45)));
 		}
 
 		[Theory]
