@@ -45,7 +45,7 @@ namespace DalvoZa.ProjectDataControlLibrary
         internal IDictionary<DateTime, DaytimeInterval[]> specialDatesScheduleIntervals = new Dictionary<DateTime, DaytimeInterval[]>();
 
         /// <summary>
-        /// Gets the default schedule intervals for any working day, defining the working day start time and duration (e8 g.: [8, 4], [13, 4] for a schedule that starts the working day at 08:00 and the lunch break at 12:00, for a total working duration of 8:00 every day.
+        /// Gets the default schedule intervals for any working day, defining the working day start time and duration (e.g.: [8, 4], [13, 4] for a schedule that starts the working day at 08:00 and the lunch break at 12:00, for a total working duration of 8:00 every day).
         /// </summary>
         /// <returns>The default working day daytime interval provided at constructor</returns>
         public DaytimeInterval[] GetScheduleIntervals()
@@ -126,7 +126,7 @@ namespace DalvoZa.ProjectDataControlLibrary
         }
 
         /// <summary>
-        /// Checks if there are work intervals within between the specified start and finish working day hour.
+        /// Checks if there are work intervals between the specified start and finish working day hour.
         /// </summary>
         /// <param name="start">Start hour of day</param>
         /// <param name="finish">Finish hour of day</param>
@@ -138,7 +138,7 @@ namespace DalvoZa.ProjectDataControlLibrary
         }
 
         /// <summary>
-        /// Checks if there are work intervals within between the specified start and finish working day hour.
+        /// Checks if there are work intervals between the specified start and finish working day hour.
         /// </summary>
         /// <param name="dayOfWeek">Day of the week that applies</param>
         /// <param name="start">Start hour of day</param>
@@ -151,7 +151,7 @@ namespace DalvoZa.ProjectDataControlLibrary
         }
 
         /// <summary>
-        /// Checks if there are work intervals within between the specified start and finish working day hour.
+        /// Checks if there are work intervals between the specified start and finish working day hour.
         /// </summary>
         /// <param name="date">Date that applies</param>
         /// <param name="start">Start hour of day</param>
@@ -827,7 +827,7 @@ namespace DalvoZa.ProjectDataControlLibrary
         /// <param name="intervals">Time intervals collection</param>
         /// <param name="start">Start working day hour reference</param>
         /// <param name="finish">Finish working day hour reference</param>
-        /// <returns>True if there is are any vali working hours between the two specified, or false otherwise</returns>
+        /// <returns>True if there are any valid working hours between the two specified, or false otherwise</returns>
         public static bool HaveWorkingDaytime(DaytimeInterval[] intervals, double start, double finish)
         {
             if (intervals == null) return false;
