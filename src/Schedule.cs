@@ -433,21 +433,21 @@ namespace DalvoZa.ProjectDataControlLibrary
                 // At exact midnight the working day being consumed is the previous date, so the
                 // date is stepped back by one millisecond.
                 DateTime workStartDate = GetPastDay(startDate);
-                Stack<DaytimeInterval> queue = new Stack<DaytimeInterval>(GetScheduleIntervals(workStartDate));
-                while (remaining > 0 && queue.Count > 0)
+                Stack<DaytimeInterval> stack = new Stack<DaytimeInterval>(GetScheduleIntervals(workStartDate));
+                while (remaining > 0 && stack.Count > 0)
                 {
-                    DaytimeInterval item = queue.Pop();
-                    double halfPart = double.NegativeInfinity;
+                    DaytimeInterval item = stack.Pop();
+                    double span = double.NegativeInfinity;
                     // An interval ending at or before the cursor snaps the cursor to that
                     // interval's end; for example 18:00 with [13, 4] becomes 17:00.
                     if (item.Start + item.Duration <= GetPastTimeOfDay(startDate))
                     {
                         startDate = workStartDate.Date.AddHours(item.Start + item.Duration);
-                        halfPart = 0;
+                        span = 0;
                     }
                     else if (item.Start < GetPastTimeOfDay(startDate))
-                        halfPart = item.Start + item.Duration - GetPastTimeOfDay(startDate);
-                    if (halfPart >= 0)
+                        span = item.Start + item.Duration - GetPastTimeOfDay(startDate);
+                    if (span >= 0)
                     {
                         // Hours between the interval start and the cursor, available to consume
                         // backwards.
@@ -835,14 +835,14 @@ namespace DalvoZa.ProjectDataControlLibrary
             {
                 // End hour of the interval; the four tests accept any overlap between the interval
                 // and the range start to finish.
-                double finishHalfPart = item.Start + item.Duration;
-                if (item.Start <= start && finishHalfPart > finish)
+                double intervalFinish = item.Start + item.Duration;
+                if (item.Start <= start && intervalFinish > finish)
                     return true;
-                if (start >= item.Start && start < finishHalfPart)
+                if (start >= item.Start && start < intervalFinish)
                     return true;
-                if (finish > item.Start && finish < finishHalfPart)
+                if (finish > item.Start && finish < intervalFinish)
                     return true;
-                if (start <= item.Start && finish >= finishHalfPart)
+                if (start <= item.Start && finish >= intervalFinish)
                     return true;
             }
             return false;
