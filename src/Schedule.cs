@@ -426,7 +426,6 @@ namespace DalvoZa.ProjectDataControlLibrary
         {
             DateTime startDate = GetStart(start);
             DateTime timeLimit = startDate.AddYears(-100);
-            double result = 0;
             double remaining = duration;
             while (remaining > 0 && startDate > timeLimit)
             {
@@ -455,14 +454,12 @@ namespace DalvoZa.ProjectDataControlLibrary
                         if (currentDuration >= remaining)
                         {
                             duration -= remaining;
-                            result += remaining;
                             startDate = startDate.AddHours(-remaining);
                             remaining = 0;
                         }
                         else
                         {
                             duration -= currentDuration;
-                            result += currentDuration;
                             startDate = startDate.AddHours(-currentDuration);
                             remaining -= currentDuration;
                         }
