@@ -681,8 +681,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (predecessorsDictionary != null)
                 {
                     var predecessors = new PredecessorCollection();
-                    foreach (var indexObject in predecessorsDictionary.Keys)
-                        predecessors.Add((int)indexObject, predecessorsDictionary[(int)indexObject]);
+                    foreach (var index in predecessorsDictionary.Keys)
+                        predecessors.Add(index, predecessorsDictionary[index]);
                     return predecessors;
                 }
             }
@@ -740,7 +740,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             // match wins. The full name is tried before its initials, so
                             // "3FinishStart" and "3FS" both give FinishStart. With no matching
                             // suffix the type stays FinishStart.
-                            foreach (DependencyType candidateDependencyType in (DependencyType[])Enum.GetValues(typeof(DependencyType)))
+                            foreach (DependencyType candidateDependencyType in Enum.GetValues(typeof(DependencyType)))
                             {
                                 string candidateDependencyTypeString = candidateDependencyType.ToString();
                                 string candidateDependencyTypeInitials = GetInitials(candidateDependencyTypeString);
@@ -855,11 +855,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (markersDictionary != null)
                 {
                     var markers = new MarkerCollection();
-                    foreach (var pisitionObject in markersDictionary.Keys)
-                    {
-                        double position = (double)pisitionObject;
+                    foreach (var position in markersDictionary.Keys)
                         markers.Add(position, markersDictionary[position]);
-                    }
                     return markers;
                 }
             }
@@ -900,11 +897,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (interruptionsDictionary != null)
                 {
                     var interruptions = new InterruptionCollection();
-                    foreach (var pisitionObject in interruptionsDictionary.Keys)
-                    {
-                        double position = (double)pisitionObject;
+                    foreach (var position in interruptionsDictionary.Keys)
                         interruptions.Add(position, interruptionsDictionary[position]);
-                    }
                     return interruptions;
                 }
             }
@@ -938,11 +932,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (plannedInterruptionsDictionary != null)
                 {
                     var plannedInterruptions = new InterruptionCollection();
-                    foreach (var pisitionObject in plannedInterruptionsDictionary.Keys)
-                    {
-                        double position = (double)pisitionObject;
+                    foreach (var position in plannedInterruptionsDictionary.Keys)
                         plannedInterruptions.Add(position, plannedInterruptionsDictionary[position]);
-                    }
                     return plannedInterruptions;
                 }
             }
