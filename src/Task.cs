@@ -597,9 +597,9 @@ namespace DalvoZa.ProjectDataControlLibrary
                     // separator, and each name is trimmed. Text written by SetResources therefore
                     // reads back as the same names: "A, B" gives "A" and "B". Empty pieces such as
                     // ",," are dropped.
-                    string[] syntheticResourceNames = resourcesString.Trim().Split(new char[] { listSeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string syntheticResourceName in syntheticResourceNames)
-                        resources.Add(syntheticResourceName.Trim());
+                    string[] resourceNames = resourcesString.Trim().Split(new char[] { listSeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string resourceName in resourceNames)
+                        resources.Add(resourceName.Trim());
                     return resources;
                 }
             }
@@ -703,10 +703,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (predecessorsString != null)
                 {
                     var predecessors = new PredecessorCollection();
-                    string[] syntheticPredecessors = predecessorsString.Split(new char[] { listSeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string syntheticPredecessor in syntheticPredecessors)
+                    string[] predecessorTexts = predecessorsString.Split(new char[] { listSeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string predecessorText in predecessorTexts)
                     {
-                        string indexString = syntheticPredecessor.Trim();
+                        string indexString = predecessorText.Trim();
                         if (!String.IsNullOrEmpty(indexString))
                         {
                             double lag = 0;
