@@ -252,32 +252,32 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				}
 				catch (SecurityException) { }
 			}
-			ResourceLoadChartHeader chartchartHeader;
+			ResourceLoadChartHeader chartHeader;
 			if (ResourceLoadChartHeader == null)
 			{
-				Controls.Add(chartchartHeader = new ResourceLoadChartHeader());
-				chartchartHeader.Location = new Point(ResourceLoadScaleArea.Width, 0);
-				chartchartHeader.Width = ClientSize.Width - ResourceLoadScaleArea.Width;
-				chartchartHeader.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+				Controls.Add(chartHeader = new ResourceLoadChartHeader());
+				chartHeader.Location = new Point(ResourceLoadScaleArea.Width, 0);
+				chartHeader.Width = ClientSize.Width - ResourceLoadScaleArea.Width;
+				chartHeader.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 				try
 				{
 					if (Site != null && Site.Container != null)
-						Site.Container.Add(chartchartHeader, Site.Name + "ResourceLoadChartHeader");
+						Site.Container.Add(chartHeader, Site.Name + "ResourceLoadChartHeader");
 				}
 				catch (SecurityException) { }
 			}
-			ResourceLoadChartArea chartCanvas;
+			ResourceLoadChartArea chartArea;
 			if (ResourceLoadChartArea == null)
 			{
 				this.BorderStyle = BorderStyle.FixedSingle;
-				Controls.Add(chartCanvas = new ResourceLoadChartArea());
-				chartCanvas.Location = new Point(ResourceLoadScaleArea.Width, ResourceLoadChartHeader.Height);
-				chartCanvas.Size = new Size(ClientSize.Width - ResourceLoadScaleArea.Width, ClientSize.Height - ResourceLoadChartHeader.Height - bottomBar.Height);
-				chartCanvas.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+				Controls.Add(chartArea = new ResourceLoadChartArea());
+				chartArea.Location = new Point(ResourceLoadScaleArea.Width, ResourceLoadChartHeader.Height);
+				chartArea.Size = new Size(ClientSize.Width - ResourceLoadScaleArea.Width, ClientSize.Height - ResourceLoadChartHeader.Height - bottomBar.Height);
+				chartArea.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 				try
 				{
 					if (Site != null && Site.Container != null)
-						Site.Container.Add(chartCanvas, Site.Name + "ResourceLoadChartArea");
+						Site.Container.Add(chartArea, Site.Name + "ResourceLoadChartArea");
 				}
 				catch (SecurityException) { }
 			}
@@ -1431,18 +1431,18 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				// 1, so they stay inside the area.
 				y += stringFormat.LineAlignment == StringAlignment.Center ? 0 : stringFormat.LineAlignment == StringAlignment.Near ? ResourceLoadScaleArea.Font.Height / 2 + 1 : -(ResourceLoadScaleArea.Font.Height / 2 + 1);
 				usedYs.Add(y);
-				string yString = string.Format("{0}%", percent);
-				float yWidth = graphics.MeasureString(yString, ResourceLoadScaleArea.Font).Width;
+				string percentText = string.Format("{0}%", percent);
+				float percentTextWidth = graphics.MeasureString(percentText, ResourceLoadScaleArea.Font).Width;
 				// Fills the text background so the grid line does not show through the label.
 				Brush backBrush = new SolidBrush(ResourceLoadScaleArea.BackColor);
-				graphics.FillRectangle(backBrush, width / 2 - yWidth / 2, y - ResourceLoadScaleArea.Font.Height / 2, yWidth, ResourceLoadScaleArea.Font.Height);
+				graphics.FillRectangle(backBrush, width / 2 - percentTextWidth / 2, y - ResourceLoadScaleArea.Font.Height / 2, percentTextWidth, ResourceLoadScaleArea.Font.Height);
 				backBrush.Dispose();
 				// Works on a copy, so the caller's alignment, which is read in later overlap
 				// checks, stays unchanged.
 				stringFormat = new StringFormat(stringFormat);
 				stringFormat.LineAlignment = StringAlignment.Center;
 				Brush foreBrush = new SolidBrush(ResourceLoadScaleArea.ForeColor);
-				graphics.DrawString(yString, ResourceLoadScaleArea.Font, foreBrush, width / 2, y, stringFormat);
+				graphics.DrawString(percentText, ResourceLoadScaleArea.Font, foreBrush, width / 2, y, stringFormat);
 				foreBrush.Dispose();
 				stringFormat.Dispose();
 			}
@@ -1457,7 +1457,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 			Graphics g = graphics;
 			// Weeks follow the thread culture's first day of week, the same as GetWeek.
 			DayOfWeek firstDayOfWeek = Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
-			Brush b = new SolidBrush(ResourceLoadChartHeader.ForeColor);
+			Brush textBrush = new SolidBrush(ResourceLoadChartHeader.ForeColor);
 
 			lock (syncRoot)
 			{
@@ -1484,7 +1484,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentDay > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentDayTimeStart);
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentDay) : currentDay.ToLongDateString(), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentDay) : currentDay.ToLongDateString(), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentDay = GetDay(dateHour);
 								currentDayTimeStart = dateHour;
@@ -1494,7 +1494,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentHour > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentHour);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentHour) : currentHour.ToString("HH"), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentHour) : currentHour.ToString("HH"), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentHour = dateHour;
 							}
@@ -1513,7 +1513,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 									if (firstDayOfWeek == DayOfWeek.Sunday && weekDay.DayOfWeek == DayOfWeek.Sunday)
 										weekDay = weekDay.AddDays(1d);
 									float x2 = GetShowingDateHourPosition(weekDay);
-									DrawScaleRectangle(g, x1, x2, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(weekDay) : weekDay.ToShortDateString(), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x2, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(weekDay) : weekDay.ToShortDateString(), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentWeek = GetWeek(dateHour);
 								currentWeekTimeStart = dateHour;
@@ -1523,7 +1523,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentDay > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentDayTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentDay) : currentDay.ToString("dddd").Length > 0 ? currentDay.ToString("dddd").Substring(0, 1).ToUpper() : string.Empty, b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentDay) : currentDay.ToString("dddd").Length > 0 ? currentDay.ToString("dddd").Substring(0, 1).ToUpper() : string.Empty, textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentDay = GetDay(dateHour);
 								currentDayTimeStart = dateHour;
@@ -1538,7 +1538,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 									float x1 = GetShowingDateHourPosition(currentMonthTimeStart);
 									// The month name gets a capital first letter, and the year is
 									// added only for January.
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentMonth) : string.Format("{0}{1}", currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, currentMonth.Month == 1 ? string.Format(" {0}", currentMonth.ToString("yyyy")) : string.Empty), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentMonth) : string.Format("{0}{1}", currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, currentMonth.Month == 1 ? string.Format(" {0}", currentMonth.ToString("yyyy")) : string.Empty), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentMonth = GetMonth(dateHour);
 								currentMonthTimeStart = dateHour;
@@ -1548,7 +1548,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentWeek > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentWeekTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentWeek) : currentWeek.Day.ToString(), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentWeek) : currentWeek.Day.ToString(), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentWeek = GetWeek(dateHour);
 								currentWeekTimeStart = dateHour;
@@ -1563,7 +1563,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 									float x1 = GetShowingDateHourPosition(currentQuarterTimeStart);
 									// The year is added only for the quarter that starts in
 									// January.
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentQuarter) : string.Format("{0}{1}", GetQuarterName(currentQuarter), currentQuarter.Month == 1 ? string.Format(" {0}", currentQuarter.ToString("yyyy")) : string.Empty), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentQuarter) : string.Format("{0}{1}", GetQuarterName(currentQuarter), currentQuarter.Month == 1 ? string.Format(" {0}", currentQuarter.ToString("yyyy")) : string.Empty), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentQuarter = GetQuarter(dateHour);
 								currentQuarterTimeStart = dateHour;
@@ -1573,7 +1573,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentMonth > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentMonthTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentMonth) : currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentMonth) : currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentMonth = GetMonth(dateHour);
 								currentMonthTimeStart = dateHour;
@@ -1586,7 +1586,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentYear > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentYearTimeStart);
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentYear) : currentYear.ToString("yyyy"), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentYear) : currentYear.ToString("yyyy"), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentYear = GetYear(dateHour);
 								currentYearTimeStart = dateHour;
@@ -1596,7 +1596,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentQuarter > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentQuarterTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentQuarter) : GetQuarterName(currentQuarter), b, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentQuarter) : GetQuarterName(currentQuarter), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentQuarter = GetQuarter(dateHour);
 								currentQuarterTimeStart = dateHour;
@@ -1604,7 +1604,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							break;
 					}
 			}
-			b.Dispose();
+			textBrush.Dispose();
 		}
 
 		private void DrawResourceLoad(Graphics graphics, RectangleF clipRectangle)
@@ -2087,45 +2087,45 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 		protected virtual void DataBind()
 		{
 			// Detaches from the previous list so that it no longer triggers rebuilds.
-			IBindingList otherBindingList = data as IBindingList;
-			if (otherBindingList != null)
-				otherBindingList.ListChanged -= new ListChangedEventHandler(data_ListChanged);
+			IBindingList bindingList = data as IBindingList;
+			if (bindingList != null)
+				bindingList.ListChanged -= new ListChangedEventHandler(data_ListChanged);
 			
-			object o = DataSource;
-			IListSource listSource = o as IListSource;
+			object source = DataSource;
+			IListSource listSource = source as IListSource;
 			if (listSource != null)
 			{
 				IList list = listSource.GetList();
 				// For a source holding several lists, the first item's DataMember property
-				// (case-insensitive) supplies the list. If that property cannot be found, o stays
-				// the source itself and data is null unless it is an IList.
+				// (case-insensitive) supplies the list. If that property cannot be found, source
+				// stays the data source itself and data is null unless it is an IList.
 				if (listSource.ContainsListCollection && !string.IsNullOrEmpty(DataMember))
 				{
 					ITypedList typedList = list as ITypedList;
 					if (typedList != null)
 					{
-						PropertyDescriptorCollection pdc = typedList.GetItemProperties(new PropertyDescriptor[] {});
-						if (pdc != null && pdc.Count > 0)
+						PropertyDescriptorCollection itemProperties = typedList.GetItemProperties(new PropertyDescriptor[] {});
+						if (itemProperties != null && itemProperties.Count > 0)
 						{
-							object obj = list[0];
-							PropertyDescriptor pd = pdc.Find(DataMember, true);
-							if (pd != null)
-								o = pd.GetValue(obj) as IList;
+							object firstItem = list[0];
+							PropertyDescriptor dataMemberProperty = itemProperties.Find(DataMember, true);
+							if (dataMemberProperty != null)
+								source = dataMemberProperty.GetValue(firstItem) as IList;
 						}
 					}
 				}
 				else
-					o = list;
+					source = list;
 			}
-			data = o as IList;
+			data = source as IList;
 			Rebind();
 			if (data != null)
 			{
-				otherBindingList = data as IBindingList;
+				bindingList = data as IBindingList;
 				// The handler is attached only after Rebind, and only to lists that report
 				// changes.
-				if (otherBindingList != null)
-					otherBindingList.ListChanged += new ListChangedEventHandler(data_ListChanged);
+				if (bindingList != null)
+					bindingList.ListChanged += new ListChangedEventHandler(data_ListChanged);
 			}
 			OnDataBindingComplete();
 		}
@@ -2465,15 +2465,15 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				// less: without nonworking
 				else if (CurrentDate > InitialDate)
 				{
-					for (DateTime today = InitialDate; today < CurrentDate; today = today.AddDays(1d))
-						if (Schedule.IsWorkingDay(today))
+					for (DateTime day = InitialDate; day < CurrentDate; day = day.AddDays(1d))
+						if (Schedule.IsWorkingDay(day))
 							scrollPos++;
 				}
 				// more: without nonworking
 				else if (CurrentDate < InitialDate)
 				{
-					for (DateTime today = InitialDate; today > CurrentDate; today = today.AddDays(-1d))
-						if (Schedule.IsWorkingDay(today))
+					for (DateTime day = InitialDate; day > CurrentDate; day = day.AddDays(-1d))
+						if (Schedule.IsWorkingDay(day))
 							scrollPos--;
 				}
 				// Clamps into the bar's range. Example: Maximum 730 and scrollPos 740 give Value
@@ -2822,17 +2822,17 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 					if (workLoads.ContainsKey(dateHour))
 					{
 						float dateHourPosition = GetShowingDateHourPosition(dateHour);
-						float percent = (float)(workLoads[dateHour] * 100 * height / percentValueDifference);
-						float y = percent - (float)(MinimumPercentValue * height / percentValueDifference);
-						r = new RectangleF(dateHourPosition, height - y, HourScale, percent);
+						float barHeight = (float)(workLoads[dateHour] * 100 * height / percentValueDifference);
+						float y = barHeight - (float)(MinimumPercentValue * height / percentValueDifference);
+						r = new RectangleF(dateHourPosition, height - y, HourScale, barHeight);
 						workLoadRectangles.Add(r);
 						// The overload part shares the bar top and is (load - 1) * 100 * height /
 						// range tall. In the example that is 20 px, from 30 down to 50, which is
 						// exactly where the 100% line lies.
 						if (workLoads[dateHour] > 1)
 						{
-							percent = (float)((workLoads[dateHour] - 1) * 100 * height / percentValueDifference);
-							r = new RectangleF(dateHourPosition, height - y, HourScale, percent);
+							barHeight = (float)((workLoads[dateHour] - 1) * 100 * height / percentValueDifference);
+							r = new RectangleF(dateHourPosition, height - y, HourScale, barHeight);
 							workOverloadRectangles.Add(r);
 						}
 					}
@@ -2840,9 +2840,9 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 					foreach (DateTime dateHour in showingHours)
 						if (completedWorkLoads.ContainsKey(dateHour))
 						{
-							float percent = (float)(completedWorkLoads[dateHour] * 100 * height / percentValueDifference);
-							float y = percent - (float)(MinimumPercentValue * height / percentValueDifference);
-							completedWorkLoadRectangles.Add(new RectangleF(GetShowingDateHourPosition(dateHour), height - y, HourScale, percent));
+							float barHeight = (float)(completedWorkLoads[dateHour] * 100 * height / percentValueDifference);
+							float y = barHeight - (float)(MinimumPercentValue * height / percentValueDifference);
+							completedWorkLoadRectangles.Add(new RectangleF(GetShowingDateHourPosition(dateHour), height - y, HourScale, barHeight));
 						}
 
 				// add the elements for resources
@@ -2879,8 +2879,8 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 			DateTime dateHour = dateTime.Date.AddHours(dateTime.Hour);
 			float x1 = GetExtraShowingDateHourPosition(dateHour, width);
 			float x2 = GetExtraShowingDateHourPosition(dateHour.AddHours(1), width);
-			float percent = (float)(dateTime - dateHour).TotalHours;
-			return x1 + percent * (x2 - x1);
+			float hourFraction = (float)(dateTime - dateHour).TotalHours;
+			return x1 + hourFraction * (x2 - x1);
 		}
 
 		private DateTime GetExtraShowingDateHour(DateTime dateTime)
@@ -2939,9 +2939,9 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 		/// Expects a quarter start. Months 1, 4, 7 and 10 give 1 + 0, 1, 2 and 3, which is quarters
 		/// 1 to 4.
 		/// </summary>
-		private static string GetQuarterName(DateTime lastQuarter)
+		private static string GetQuarterName(DateTime quarter)
 		{
-			return string.Format(Properties.Resources.Quarter, 1 + lastQuarter.Month / 3);
+			return string.Format(Properties.Resources.Quarter, 1 + quarter.Month / 3);
 		}
 
 		/// <summary>
