@@ -1421,10 +1421,9 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				float y = height - (float)percent * height / (float)percentValueDifference + (float)MinimumPercentValue * height / (float)percentValueDifference;
 				foreach (var usedY in usedYs)
 				{
-					int iy = (int)usedY;
 					// Edge labels are shifted by half a font height, so they need a wider gap than
 					// centered ones.
-					if (Math.Abs(iy - y) < ResourceLoadScaleArea.Font.Height + (stringFormat.LineAlignment == StringAlignment.Center ? 0 : ResourceLoadScaleArea.Font.Height / 2 - 1))
+					if (Math.Abs((int)usedY - y) < ResourceLoadScaleArea.Font.Height + (stringFormat.LineAlignment == StringAlignment.Center ? 0 : ResourceLoadScaleArea.Font.Height / 2 - 1))
 						return;
 				}
 				// The Max label moves down and the Min label moves up by half a font height plus
@@ -1454,7 +1453,6 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 		/// </summary>
 		private void DrawResourceLoadHeader(Graphics graphics, RectangleF clipRectangle, Pen lightPen, Pen darkPen)
 		{
-			Graphics g = graphics;
 			// Weeks follow the thread culture's first day of week, the same as GetWeek.
 			DayOfWeek firstDayOfWeek = Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
 			Brush textBrush = new SolidBrush(ResourceLoadChartHeader.ForeColor);
@@ -1484,7 +1482,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentDay > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentDayTimeStart);
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentDay) : currentDay.ToLongDateString(), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentDay) : currentDay.ToLongDateString(), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentDay = GetDay(dateHour);
 								currentDayTimeStart = dateHour;
@@ -1494,7 +1492,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentHour > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentHour);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentHour) : currentHour.ToString("HH"), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentHour) : currentHour.ToString("HH"), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentHour = dateHour;
 							}
@@ -1513,7 +1511,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 									if (firstDayOfWeek == DayOfWeek.Sunday && weekDay.DayOfWeek == DayOfWeek.Sunday)
 										weekDay = weekDay.AddDays(1d);
 									float x2 = GetShowingDateHourPosition(weekDay);
-									DrawScaleRectangle(g, x1, x2, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(weekDay) : weekDay.ToShortDateString(), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x2, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(weekDay) : weekDay.ToShortDateString(), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentWeek = GetWeek(dateHour);
 								currentWeekTimeStart = dateHour;
@@ -1523,7 +1521,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentDay > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentDayTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentDay) : currentDay.ToString("dddd").Length > 0 ? currentDay.ToString("dddd").Substring(0, 1).ToUpper() : string.Empty, textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentDay) : currentDay.ToString("dddd").Length > 0 ? currentDay.ToString("dddd").Substring(0, 1).ToUpper() : string.Empty, textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentDay = GetDay(dateHour);
 								currentDayTimeStart = dateHour;
@@ -1538,7 +1536,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 									float x1 = GetShowingDateHourPosition(currentMonthTimeStart);
 									// The month name gets a capital first letter, and the year is
 									// added only for January.
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentMonth) : string.Format("{0}{1}", currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, currentMonth.Month == 1 ? string.Format(" {0}", currentMonth.ToString("yyyy")) : string.Empty), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentMonth) : string.Format("{0}{1}", currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, currentMonth.Month == 1 ? string.Format(" {0}", currentMonth.ToString("yyyy")) : string.Empty), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentMonth = GetMonth(dateHour);
 								currentMonthTimeStart = dateHour;
@@ -1548,7 +1546,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentWeek > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentWeekTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentWeek) : currentWeek.Day.ToString(), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentWeek) : currentWeek.Day.ToString(), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentWeek = GetWeek(dateHour);
 								currentWeekTimeStart = dateHour;
@@ -1563,7 +1561,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 									float x1 = GetShowingDateHourPosition(currentQuarterTimeStart);
 									// The year is added only for the quarter that starts in
 									// January.
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentQuarter) : string.Format("{0}{1}", GetQuarterName(currentQuarter), currentQuarter.Month == 1 ? string.Format(" {0}", currentQuarter.ToString("yyyy")) : string.Empty), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentQuarter) : string.Format("{0}{1}", GetQuarterName(currentQuarter), currentQuarter.Month == 1 ? string.Format(" {0}", currentQuarter.ToString("yyyy")) : string.Empty), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentQuarter = GetQuarter(dateHour);
 								currentQuarterTimeStart = dateHour;
@@ -1573,7 +1571,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentMonth > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentMonthTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentMonth) : currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentMonth) : currentMonth.ToString("MMMM").Length > 0 ? currentMonth.ToString("MMMM").Substring(0, 1).ToUpper() + currentMonth.ToString("MMMM").Substring(1) : string.Empty, textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentMonth = GetMonth(dateHour);
 								currentMonthTimeStart = dateHour;
@@ -1586,7 +1584,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentYear > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentYearTimeStart);
-									DrawScaleRectangle(g, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentYear) : currentYear.ToString("yyyy"), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 0, MajorScaleDateFormatDelegate != null ? MajorScaleDateFormatDelegate(currentYear) : currentYear.ToString("yyyy"), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentYear = GetYear(dateHour);
 								currentYearTimeStart = dateHour;
@@ -1596,7 +1594,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 								if (currentQuarter > DateTime.MinValue)
 								{
 									float x1 = GetShowingDateHourPosition(currentQuarterTimeStart);
-									DrawScaleRectangle(g, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentQuarter) : GetQuarterName(currentQuarter), textBrush, clipRectangle.Height, lightPen, darkPen);
+									DrawScaleRectangle(graphics, x1, x, 1, MinorScaleDateFormatDelegate != null ? MinorScaleDateFormatDelegate(currentQuarter) : GetQuarterName(currentQuarter), textBrush, clipRectangle.Height, lightPen, darkPen);
 								}
 								currentQuarter = GetQuarter(dateHour);
 								currentQuarterTimeStart = dateHour;
@@ -1609,7 +1607,6 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 
 		private void DrawResourceLoad(Graphics graphics, RectangleF clipRectangle)
 		{
-			Graphics g = graphics;
 			float height = clipRectangle.Height;
 			lock (syncRoot)
 			{
@@ -1621,9 +1618,9 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 					Brush nonworkingBrush = NonworkingTimeBrush;
 					foreach (DateTime dateHour in nonworkingHours)
 					{
-						g.TranslateTransform(dateHourPositions[dateHour], 0);
-						g.FillRectangle(GetBrush(dateHour, nonworkingBrush), 0, 0, HourScale, height);
-						g.TranslateTransform(-dateHourPositions[dateHour], 0);
+						graphics.TranslateTransform(dateHourPositions[dateHour], 0);
+						graphics.FillRectangle(GetBrush(dateHour, nonworkingBrush), 0, 0, HourScale, height);
+						graphics.TranslateTransform(-dateHourPositions[dateHour], 0);
 					}
 
 					// Working hours are filled only when a date or weekday brush is set, because
@@ -1634,9 +1631,9 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							Brush brush = GetBrush(dateHour, null);
 							if (brush != null)
 							{
-								g.TranslateTransform(dateHourPositions[dateHour], 0);
-								g.FillRectangle(brush, 0, 0, HourScale, height);
-								g.TranslateTransform(-dateHourPositions[dateHour], 0);
+								graphics.TranslateTransform(dateHourPositions[dateHour], 0);
+								graphics.FillRectangle(brush, 0, 0, HourScale, height);
+								graphics.TranslateTransform(-dateHourPositions[dateHour], 0);
 							}
 						}
 				}
@@ -1657,7 +1654,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							if (GetDay(dateHour) != currentDay)
 							{
 								float x = dateHourPositions[dateHour];
-								g.DrawLine(pen, x, 0, x, height);
+								graphics.DrawLine(pen, x, 0, x, height);
 								currentDay = GetDay(dateHour);
 							}
 							break;
@@ -1665,7 +1662,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							if (GetWeek(dateHour) != currentWeek)
 							{
 								float x = dateHourPositions[dateHour];
-								g.DrawLine(pen, x, 0, x, height);
+								graphics.DrawLine(pen, x, 0, x, height);
 								currentWeek = GetWeek(dateHour);
 							}
 							break;
@@ -1673,7 +1670,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							if (GetMonth(dateHour) != currentMonth)
 							{
 								float x = dateHourPositions[dateHour];
-								g.DrawLine(pen, x, 0, x, height);
+								graphics.DrawLine(pen, x, 0, x, height);
 								currentMonth = GetMonth(dateHour);
 							}
 							break;
@@ -1681,7 +1678,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							if (GetQuarter(dateHour) != currentQuarter)
 							{
 								float x = dateHourPositions[dateHour];
-								g.DrawLine(pen, x, 0, x, height);
+								graphics.DrawLine(pen, x, 0, x, height);
 								currentQuarter = GetQuarter(dateHour);
 							}
 							break;
@@ -1689,7 +1686,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 							if (GetYear(dateHour) != currentYear)
 							{
 								float x = dateHourPositions[dateHour];
-								g.DrawLine(pen, x, 0, x, height);
+								graphics.DrawLine(pen, x, 0, x, height);
 								currentYear = GetYear(dateHour);
 							}
 							break;
@@ -1719,9 +1716,8 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				// hidden hour draws at the next shown hour's x.
 				if (dateHourPositions.ContainsKey(dateHourToCheck))
 				{
-					Pen nowLinePen = NowLinePen;
 					float x = dateHourPositions[dateHourToCheck];
-					g.DrawLine(nowLinePen, x, 0, x, height);
+					graphics.DrawLine(NowLinePen, x, 0, x, height);
 				}
 			}
 		}
@@ -2612,7 +2608,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 					for (int i = 0; i < 24; i++)
 					{
 						show = false;
-						bool isWorkingDaytime = Schedule.HasWorkingDaytime(day, (double)i, (double)i + 1);
+						bool isWorkingDaytime = Schedule.HasWorkingDaytime(day, i, i + 1);
 						bool isWorkingDay = Schedule.IsWorkingDay(day);
 						bool isWorkingPeriod = false;
 						// Showing nonworking days: an hour shows when it has working time that
@@ -2621,7 +2617,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 						// time, or is any hour of a working day when nonworking daytime is shown.
 						if (ShowNonworkingDays)
 						{
-							if (isWorkingDaytime || (isWorkingPeriod = ShowNonworkingDaytime || Schedule.HasWorkingDaytime((double)i, (double)i + 1)))
+							if (isWorkingDaytime || (isWorkingPeriod = ShowNonworkingDaytime || Schedule.HasWorkingDaytime(i, i + 1)))
 								show = true;
 						}
 						else if (isWorkingDaytime || (ShowNonworkingDaytime && isWorkingDay))
@@ -2817,23 +2813,20 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 				// down by the minimum. Example: height 150, Min 0, Max 150 and load 1.2 give a bar
 				// 120 px tall with its top at 30.
 				decimal percentValueDifference = MaximumPercentValue - MinimumPercentValue;
-				RectangleF r;
 				foreach (DateTime dateHour in showingHours)
 					if (workLoads.ContainsKey(dateHour))
 					{
 						float dateHourPosition = GetShowingDateHourPosition(dateHour);
 						float barHeight = (float)(workLoads[dateHour] * 100 * height / percentValueDifference);
 						float y = barHeight - (float)(MinimumPercentValue * height / percentValueDifference);
-						r = new RectangleF(dateHourPosition, height - y, HourScale, barHeight);
-						workLoadRectangles.Add(r);
+						workLoadRectangles.Add(new RectangleF(dateHourPosition, height - y, HourScale, barHeight));
 						// The overload part shares the bar top and is (load - 1) * 100 * height /
 						// range tall. In the example that is 20 px, from 30 down to 50, which is
 						// exactly where the 100% line lies.
 						if (workLoads[dateHour] > 1)
 						{
 							barHeight = (float)((workLoads[dateHour] - 1) * 100 * height / percentValueDifference);
-							r = new RectangleF(dateHourPosition, height - y, HourScale, barHeight);
-							workOverloadRectangles.Add(r);
+							workOverloadRectangles.Add(new RectangleF(dateHourPosition, height - y, HourScale, barHeight));
 						}
 					}
 				if (ShowCompletedWork)
