@@ -1710,7 +1710,7 @@ namespace DalvoZa.ProjectDataControlLibrary.ResourceLoad
 						graphics.FillRectangle(CompletedWorkLoadBrush, completedWorkLoadRectangle);
 				DrawScaleLine(graphics, width, height, percentValueDifference, SpecialIntervalLinePen, 100);
 
-				// shows an "Now" indication mark if present
+				// shows a "Now" indication mark if present
 				DateTime dateHourToCheck = GetDateHour(DateTime.Now);
 				// The now line is drawn only when the current hour lies in the laid-out range. A
 				// hidden hour draws at the next shown hour's x.
