@@ -13,7 +13,7 @@ using System.Drawing.Design;
 namespace DalvoZa.ProjectDataControlLibrary
 {
 	/// <summary>
-	/// Represents the Gantt Chart control, which displays the project and program management data in the specified Gantt Chart reportingGanttChartView format.
+	/// Represents the Gantt Chart control, which displays the project and program management data in the specified Gantt Chart format.
 	/// </summary>
 	public partial class GanttChartView : UserControl, INotifyPropertyChanged {
 
@@ -511,7 +511,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 		/// Calculates the specified point client coordinates into hit test information on the header of the Gantt Chart.
 		/// </summary>
 		/// <param name="x">The horizontal coordinate of the Gantt Chart header, where x is the number of pixels from the left border of the area of the control.</param>
-		/// <param name="y">The vertical coordinate of the Gantt Hart control header, where y is the number of pixels from the top border of the area of the control.</param>
+		/// <param name="y">The vertical coordinate of the Gantt Chart control header, where y is the number of pixels from the top border of the area of the control.</param>
 		/// <returns>The hit test information on the header of the Gantt Chart view.</returns>
 		public HitTestInfo GanttChartHeaderHitTest(int x, int y) {
 			// A missing header returns null. A point outside the header, or one before any date
@@ -541,7 +541,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 		/// Calculates the specified point client coordinates into hit test information on the area of the Gantt Chart.
 		/// </summary>
 		/// <param name="x">The horizontal coordinate of the Gantt Chart map header control, where x is the number of pixels from the left border of the area of the control.</param>
-		/// <param name="y">The vertical coordinate of the Gantt Hart control header, where y is the number of pixels from the top border of the area of the control.</param>
+		/// <param name="y">The vertical coordinate of the Gantt Chart control header, where y is the number of pixels from the top border of the area of the control.</param>
 		/// <returns>The hit test information on the area of the Gantt chart view.</returns>
 		public HitTestInfo GanttChartAreaHitTest(int x, int y) {
 			if (GanttChartArea == null) {
@@ -577,7 +577,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 		/// Calculates the specified point client coordinates into dependency hit test information on the area of the Gantt Chart.
 		/// </summary>
 		/// <param name="x">The horizontal coordinate of the Gantt Chart map header control, where x is the number of pixels from the left border of the area of the control.</param>
-		/// <param name="y">The vertical coordinate of the Gantt Hart control header, where y is the number of pixels from the top border of the area of the control.</param>
+		/// <param name="y">The vertical coordinate of the Gantt Chart control header, where y is the number of pixels from the top border of the area of the control.</param>
 		/// <returns>The hit test information on the area of the Gantt chart view.</returns>
 		public DependencyHitTestInfo GanttChartAreaDependencyHitTest(int x, int y) {
 			if (GanttChartArea == null) {
