@@ -28,28 +28,28 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (HourScale >= 0.25f)
                 {
                     var nonworkingTimeBrush = NonworkingTimeBrush;
-                    foreach (var t in nonworkingHours)
+                    foreach (var dateHour in nonworkingHours)
                     {
                         // Each fill is made at the origin and moved by a translation that is
                         // undone right after. Every translate in this method is paired this way,
                         // and an exception between a pair would leave the transform shifted for
                         // all later layers.
-                        g.TranslateTransform(dateHourPositions[t], 0);
-                        g.FillRectangle(GetBrush(t, nonworkingTimeBrush), 0f, 0f, HourScale, clipRectangle.Height);
-                        g.TranslateTransform(-dateHourPositions[t], 0);
+                        g.TranslateTransform(dateHourPositions[dateHour], 0);
+                        g.FillRectangle(GetBrush(dateHour, nonworkingTimeBrush), 0f, 0f, HourScale, clipRectangle.Height);
+                        g.TranslateTransform(-dateHourPositions[dateHour], 0);
                     }
                     // Hours already shaded as nonworking are skipped so they are not painted
                     // twice.
-                    foreach (var t in showingHours)
+                    foreach (var dateHour in showingHours)
                     {
-                        if (nonworkingHours.Contains(t))
+                        if (nonworkingHours.Contains(dateHour))
                             continue;
-                        var brush = GetBrush(t, null);
+                        var brush = GetBrush(dateHour, null);
                         if (brush == null)
                             continue;
-                        g.TranslateTransform(dateHourPositions[t], 0);
+                        g.TranslateTransform(dateHourPositions[dateHour], 0);
                         g.FillRectangle(brush, 0f, 0f, HourScale, clipRectangle.Height);
-                        g.TranslateTransform(-dateHourPositions[t], 0);
+                        g.TranslateTransform(-dateHourPositions[dateHour], 0);
                     }
                 }
 
@@ -63,53 +63,53 @@ namespace DalvoZa.ProjectDataControlLibrary
                 // last one seen. The keys therefore have to come in time order, or one period gets
                 // several lines. Only the tracker for the current ScaleType changes; the others
                 // stay at DateTime.MinValue.
-                foreach (var t in dateHourPositions.Keys)
+                foreach (var dateHour in dateHourPositions.Keys)
                 {
                     switch (ScaleType)
                     {
                         case ScaleType.Days:
                             // Days (and time scale < days)
-                            if (GetDay(t) != periodDay)
+                            if (GetDay(dateHour) != periodDay)
                             {
-                                var lineOffset = dateHourPositions[t];
+                                var lineOffset = dateHourPositions[dateHour];
                                 g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodDay = GetDay(t);
+                                periodDay = GetDay(dateHour);
                             }
                             break;
                         case ScaleType.Weeks:
                             // Weeks
-                            if (GetWeek(t) != periodWeek)
+                            if (GetWeek(dateHour) != periodWeek)
                             {
-                                var lineOffset = dateHourPositions[t];
+                                var lineOffset = dateHourPositions[dateHour];
                                 g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodWeek = GetWeek(t);
+                                periodWeek = GetWeek(dateHour);
                             }
                             break;
                         case ScaleType.Months:
                             // Months
-                            if (GetMonth(t) != periodMonth)
+                            if (GetMonth(dateHour) != periodMonth)
                             {
-                                var lineOffset = dateHourPositions[t];
+                                var lineOffset = dateHourPositions[dateHour];
                                 g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodMonth = GetMonth(t);
+                                periodMonth = GetMonth(dateHour);
                             }
                             break;
                         case ScaleType.Quarters:
                             // Quarters
-                            if (GetQuarter(t) != periodQuarter)
+                            if (GetQuarter(dateHour) != periodQuarter)
                             {
-                                var lineOffset = dateHourPositions[t];
+                                var lineOffset = dateHourPositions[dateHour];
                                 g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodQuarter = GetQuarter(t);
+                                periodQuarter = GetQuarter(dateHour);
                             }
                             break;
                         case ScaleType.Years:
                             // Years
-                            if (GetYear(t) != periodYear)
+                            if (GetYear(dateHour) != periodYear)
                             {
-                                var lineOffset = dateHourPositions[t];
+                                var lineOffset = dateHourPositions[dateHour];
                                 g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodYear = GetYear(t);
+                                periodYear = GetYear(dateHour);
                             }
                             break;
                     }
@@ -686,8 +686,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (dateHourPositions.ContainsKey(now))
                 {
                     var pen = NowLinePen;
-                    var width = dateHourPositions[now];
-                    g.DrawLine(pen, width, 0, width, clipRectangle.Height);
+                    var nowX = dateHourPositions[now];
+                    g.DrawLine(pen, nowX, 0, nowX, clipRectangle.Height);
                 }
 
                 // && binds tighter than ||, so each flag pairs with its member name.

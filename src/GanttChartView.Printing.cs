@@ -53,7 +53,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 				DrawCell(graphics, string.Empty, 0, 0, rowHeadersWidth, columnHeadersHeight, StringAlignment.Center, true, 0);
 
 				var y = columnHeadersHeight;
-				var pageHeight = 1;
+				var verticalPageNumber = 1;
 				foreach (DataGridViewRow row in TasksTreeGrid.Rows)
 				{
 					if (!row.Visible)
@@ -65,41 +65,41 @@ namespace DalvoZa.ProjectDataControlLibrary
 					// are not visited.
 					if (y + row.Height > printBounds.Height)
 					{
-						pageHeight++;
+						verticalPageNumber++;
 
-						if (pageHeight > verticalPageIndex)
+						if (verticalPageNumber > verticalPageIndex)
 							break;
 
 						y = columnHeadersHeight;
 					}
-					if (pageHeight == verticalPageIndex)
+					if (verticalPageNumber == verticalPageIndex)
 						DrawCell(graphics, TasksTreeGrid.ShowRowIndexes ? (row.Index + 1).ToString() : string.Empty, 0, y, rowHeadersWidth, row.Height, StringAlignment.Far, true, 0);
 					y += row.Height;
 				}
 
 				var x = rowHeadersWidth;
-				var pageWidth = 1;
+				var horizontalPageNumber = 1;
 				foreach (DataGridViewColumn column in DisplayedColumns(TasksTreeGrid.Columns))
 				{
 					// Same paging for columns; x restarts after the row headers, which appear on
 					// every horizontal page.
 					if (x + column.Width > printBounds.Width)
 					{
-						pageWidth++;
+						horizontalPageNumber++;
 
-						if (pageWidth > horizontalPageIndex)
+						if (horizontalPageNumber > horizontalPageIndex)
 							break;
 
 						x = rowHeadersWidth;
 					}
-					if (pageWidth == horizontalPageIndex)
+					if (horizontalPageNumber == horizontalPageIndex)
 					{
 						DrawCell(graphics, column.HeaderText, x, 0, column.Width, columnHeadersHeight, StringAlignment.Near, true, 0);
 
 						// Vertical paging is recomputed for each column so its cells land on the
 						// same rows as the row headers drawn above.
 						y = columnHeadersHeight;
-						pageHeight = 1;
+						verticalPageNumber = 1;
 						foreach (DataGridViewRow row in TasksTreeGrid.Rows)
 						{
 							if (!row.Visible)
@@ -108,15 +108,15 @@ namespace DalvoZa.ProjectDataControlLibrary
 								continue;
 							if (y + row.Height > printBounds.Height)
 							{
-								pageHeight++;
+								verticalPageNumber++;
 
-								if (pageHeight > verticalPageIndex)
+								if (verticalPageNumber > verticalPageIndex)
 									break;
 
 								y = columnHeadersHeight;
 							}
 							// Parent rows print bold; indentation applies only in the tree column.
-							if (pageHeight == verticalPageIndex)
+							if (verticalPageNumber == verticalPageIndex)
 								DrawCell(graphics, (row.Cells[column.Index].FormattedValue ?? string.Empty).ToString(), x, y, column.Width, row.Height, StringAlignment.Near, TasksTreeGrid.HasChildRows(row.Index), column.Index == TreeColumnIndex ? TasksTreeGrid.GetIndentLevel(row.Index) : 0);
 							y += row.Height;
 						}
@@ -152,11 +152,11 @@ namespace DalvoZa.ProjectDataControlLibrary
 		/// In top-down order, the last horizontal (dates) page of the Gantt chart should contain the rows at the tasks grid which are not printed at the last tasks grid page (if any).</remarks>
 		public virtual void PrintGanttChartPage(int pageIndex, Graphics graphics, Rectangle printBounds)
 		{
-			var verticalPageIndexCount = GetPrintablePagesVerticalCount(printBounds.Height);
+			var verticalPagesCount = GetPrintablePagesVerticalCount(printBounds.Height);
 			// Splits a flat page number column-major, so vertical pages vary fastest. With 3
 			// vertical pages, pageIndex 4 gives horizontal 1, vertical 1. A vertical count of zero
 			// would throw DivideByZeroException.
-			PrintGanttChartPage(pageIndex / verticalPageIndexCount, pageIndex % verticalPageIndexCount, graphics, printBounds);
+			PrintGanttChartPage(pageIndex / verticalPagesCount, pageIndex % verticalPagesCount, graphics, printBounds);
 		}
 
 		/// <summary>
@@ -192,7 +192,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 				DrawCell(graphics, string.Empty, 0, 0, rowHeadersWidth, columnHeadersHeight, StringAlignment.Center, true, 0);
 
 				var y = columnHeadersHeight;
-				var pageHeight = 1;
+				var verticalPageNumber = 1;
 				// Stays -1 when the requested vertical page lies beyond the last row.
 				var pageTopRowIndex = -1;
 				foreach (DataGridViewRow row in TasksTreeGrid.Rows)
@@ -203,14 +203,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 						continue;
 					if (y + row.Height > printBounds.Height)
 					{
-						pageHeight++;
+						verticalPageNumber++;
 
-						if (pageHeight > verticalPageIndex)
+						if (verticalPageNumber > verticalPageIndex)
 							break;
 
 						y = columnHeadersHeight;
 					}
-					if (pageHeight == verticalPageIndex)
+					if (verticalPageNumber == verticalPageIndex)
 					{
 						// Remembers the first row of the requested page; it becomes the top row
 						// passed to RebuildCore.
@@ -223,7 +223,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 				var projectFinish = GetProjectFinish();
 				var x = (float)rowHeadersWidth;
-				var pageWidth = 1;
+				var horizontalPageNumber = 1;
 				for (var dateTime = CurrentDate.Date; dateTime <= projectFinish; dateTime = dateTime.AddDays(1))
 				{
 					var intervals = Schedule.GetScheduleIntervals(dateTime);
@@ -254,14 +254,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 							// width opens the next horizontal page.
 							if (x + HourScale > printBounds.Width)
 							{
-								pageWidth++;
+								horizontalPageNumber++;
 
-								if (pageWidth > horizontalPageIndex)
+								if (horizontalPageNumber > horizontalPageIndex)
 									break;
 
 								x = rowHeadersWidth;
 							}
-							if (pageWidth == horizontalPageIndex)
+							if (horizontalPageNumber == horizontalPageIndex)
 							{
 								// Only the first shown hour of the requested horizontal page is
 								// located here. The layout is rebuilt from that hour and sized to
@@ -270,23 +270,23 @@ namespace DalvoZa.ProjectDataControlLibrary
 								RebuildCore(pageTopRowIndex, RowCount, hourAndDateTime, printBounds.Width - rowHeadersWidth, printBounds.Height);
 
 								var clip = graphics.Clip;
-								var headerCornerRectangleF = new RectangleF(rowHeadersWidth, 0, printBounds.Width - rowHeadersWidth, columnHeadersHeight);
-								graphics.SetClip(headerCornerRectangleF);
+								var headerRectangleF = new RectangleF(rowHeadersWidth, 0, printBounds.Width - rowHeadersWidth, columnHeadersHeight);
+								graphics.SetClip(headerRectangleF);
 								var matrix = graphics.Transform;
 								// Shifts the header drawing to the page start; transform and clip
 								// are saved and restored around it.
 								graphics.TranslateTransform(x, 0);
-								var scrolledHeaderCornerRectangleF = headerCornerRectangleF;
+								var inflatedHeaderRectangleF = headerRectangleF;
 								// Inflate(0, 1) adds two units of height, and DrawGanttHeader
 								// sizes its bands from that height.
-								scrolledHeaderCornerRectangleF.Inflate(0, 1);
-								DrawGanttHeader(graphics, scrolledHeaderCornerRectangleF, Pens.Transparent, Pens.Gray);
+								inflatedHeaderRectangleF.Inflate(0, 1);
+								DrawGanttHeader(graphics, inflatedHeaderRectangleF, Pens.Transparent, Pens.Gray);
 								graphics.Transform = matrix;
 								graphics.Clip = clip;
-								graphics.DrawRectangle(Pens.Gray, headerCornerRectangleF.X, headerCornerRectangleF.Y, headerCornerRectangleF.Width, headerCornerRectangleF.Height);
+								graphics.DrawRectangle(Pens.Gray, headerRectangleF.X, headerRectangleF.Y, headerRectangleF.Width, headerRectangleF.Height);
 
 								y = columnHeadersHeight;
-								pageHeight = 1;
+								verticalPageNumber = 1;
 								foreach (DataGridViewRow row in TasksTreeGrid.Rows)
 								{
 									if (!row.Visible)
@@ -295,14 +295,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 										continue;
 									if (y + row.Height > printBounds.Height)
 									{
-										pageHeight++;
+										verticalPageNumber++;
 
-										if (pageHeight > verticalPageIndex)
+										if (verticalPageNumber > verticalPageIndex)
 											break;
 
 										y = columnHeadersHeight;
 									}
-									if (pageHeight == verticalPageIndex)
+									if (verticalPageNumber == verticalPageIndex)
 									{
 										var bottomRowIndex = row.Index;
 										// Walks forward from the page's first row to see how far
@@ -509,25 +509,25 @@ namespace DalvoZa.ProjectDataControlLibrary
 		/// </summary>
 		private DateTime GetShowingDateTime(float x)
 		{
-			float previousSummary = 0;
-			DateTime previousSummaryDateTime = DateTime.MinValue;
+			float previousPosition = 0;
+			DateTime previousDateTime = DateTime.MinValue;
 			// Enumerated under syncRoot, the same lock DrawGanttHeader takes while walking
 			// dateHourPositions.
 			lock (syncRoot)
 			{
-				foreach (var currentSummaryDateTime in dateHourPositions.Keys)
+				foreach (var dateTime in dateHourPositions.Keys)
 				{
-					var currentSummary = dateHourPositions[currentSummaryDateTime];
-					if (currentSummary == x)
-						return currentSummaryDateTime;
-					if (currentSummary > x)
-						return previousSummaryDateTime.AddHours((x - previousSummary) / HourScale);
+					var position = dateHourPositions[dateTime];
+					if (position == x)
+						return dateTime;
+					if (position > x)
+						return previousDateTime.AddHours((x - previousPosition) / HourScale);
 
-					previousSummary = currentSummary;
-					previousSummaryDateTime = currentSummaryDateTime;
+					previousPosition = position;
+					previousDateTime = dateTime;
 				}
 
-				return previousSummaryDateTime.AddHours((x - previousSummary) / HourScale);
+				return previousDateTime.AddHours((x - previousPosition) / HourScale);
 			}
 		}
 

@@ -591,7 +591,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 				// This is the hit tolerance in pixels: half of ExtraWidth, but never below 1. For
 				// example, ExtraWidth 8 gives 4. Because the distance tests use a strict "<" on
 				// integer coordinates, a tolerance of 1 only matches points exactly on the line.
-				float d = Math.Max(1, ExtraWidth / 2);
+				float tolerance = Math.Max(1, ExtraWidth / 2);
 				foreach (Rectangle rectangle in dependencyLines.Keys) {
 					var dependencyParameters = dependencyLines[rectangle];
 					var dependencyType = dependencyParameters.Value.Key;
@@ -603,8 +603,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 							// Y) to (X + Width, Y), then a vertical run at X + Width from Y to Y +
 							// Height. Width and Height may be negative, so each run is tested in
 							// both directions.
-							if (((rectangle.Width >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width) || (rectangle.Width < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y - y) < d
-								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width - x) < d) {
+							if (((rectangle.Width >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width) || (rectangle.Width < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y - y) < tolerance
+								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width - x) < tolerance) {
 								hit = true;
 							}
 							break;
@@ -612,9 +612,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 							// Start-to-start paths turn ExtraWidth pixels before X + Width. The
 							// vertical run sits at X + Width - ExtraWidth, and a final horizontal
 							// run along Y + Height goes back out to X + Width.
-							if (((rectangle.Width - ExtraWidth >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width - ExtraWidth) || (rectangle.Width - ExtraWidth < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width - ExtraWidth)) && Math.Abs(rectangle.Y - y) < d
-								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width - ExtraWidth - x) < d
-								|| ((ExtraWidth >= 0 && x >= rectangle.X + rectangle.Width - ExtraWidth && x <= rectangle.X + rectangle.Width) || (ExtraWidth < 0 && x <= rectangle.X + rectangle.Width - ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < d) {
+							if (((rectangle.Width - ExtraWidth >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width - ExtraWidth) || (rectangle.Width - ExtraWidth < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width - ExtraWidth)) && Math.Abs(rectangle.Y - y) < tolerance
+								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width - ExtraWidth - x) < tolerance
+								|| ((ExtraWidth >= 0 && x >= rectangle.X + rectangle.Width - ExtraWidth && x <= rectangle.X + rectangle.Width) || (ExtraWidth < 0 && x <= rectangle.X + rectangle.Width - ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < tolerance) {
 								hit = true;
 							}
 							break;
@@ -622,9 +622,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 							// Finish-to-finish paths mirror the start-to-start case. The vertical
 							// run sits ExtraWidth pixels past X + Width, and the bottom run comes
 							// back from there to X + Width.
-							if (((rectangle.Width + ExtraWidth >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width + ExtraWidth) || (rectangle.Width + ExtraWidth < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width + ExtraWidth)) && Math.Abs(rectangle.Y - y) < d
-								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width + ExtraWidth - x) < d
-								|| ((ExtraWidth <= 0 && x >= rectangle.X + rectangle.Width + ExtraWidth && x <= rectangle.X + rectangle.Width) || (ExtraWidth > 0 && x <= rectangle.X + rectangle.Width + ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < d) {
+							if (((rectangle.Width + ExtraWidth >= 0 && x >= rectangle.X && x <= rectangle.X + rectangle.Width + ExtraWidth) || (rectangle.Width + ExtraWidth < 0 && x <= rectangle.X && x >= rectangle.X + rectangle.Width + ExtraWidth)) && Math.Abs(rectangle.Y - y) < tolerance
+								|| ((rectangle.Height >= 0 && y >= rectangle.Y && y <= rectangle.Y + rectangle.Height) || (rectangle.Height < 0 && y <= rectangle.Y && y >= rectangle.Y + rectangle.Height)) && Math.Abs(rectangle.X + rectangle.Width + ExtraWidth - x) < tolerance
+								|| ((ExtraWidth <= 0 && x >= rectangle.X + rectangle.Width + ExtraWidth && x <= rectangle.X + rectangle.Width) || (ExtraWidth > 0 && x <= rectangle.X + rectangle.Width + ExtraWidth && x >= rectangle.X + rectangle.Width)) && Math.Abs(rectangle.Y + rectangle.Height - y) < tolerance) {
 								hit = true;
 							}
 							break;
