@@ -18,8 +18,6 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         private void DrawGantt(Graphics graphics, RectangleF clipRectangle, int firstRowIndex, int lastRowIndex)
         {
-            var g = graphics;
-
             // All layout dictionaries below are read under syncRoot. Code that rebuilds them must
             // take the same lock, or this loop could enumerate a collection while it changes.
             lock (syncRoot)
@@ -34,9 +32,9 @@ namespace DalvoZa.ProjectDataControlLibrary
                         // undone right after. Every translate in this method is paired this way,
                         // and an exception between a pair would leave the transform shifted for
                         // all later layers.
-                        g.TranslateTransform(dateHourPositions[dateHour], 0);
-                        g.FillRectangle(GetBrush(dateHour, nonworkingTimeBrush), 0f, 0f, HourScale, clipRectangle.Height);
-                        g.TranslateTransform(-dateHourPositions[dateHour], 0);
+                        graphics.TranslateTransform(dateHourPositions[dateHour], 0);
+                        graphics.FillRectangle(GetBrush(dateHour, nonworkingTimeBrush), 0f, 0f, HourScale, clipRectangle.Height);
+                        graphics.TranslateTransform(-dateHourPositions[dateHour], 0);
                     }
                     // Hours already shaded as nonworking are skipped so they are not painted
                     // twice.
@@ -47,9 +45,9 @@ namespace DalvoZa.ProjectDataControlLibrary
                         var brush = GetBrush(dateHour, null);
                         if (brush == null)
                             continue;
-                        g.TranslateTransform(dateHourPositions[dateHour], 0);
-                        g.FillRectangle(brush, 0f, 0f, HourScale, clipRectangle.Height);
-                        g.TranslateTransform(-dateHourPositions[dateHour], 0);
+                        graphics.TranslateTransform(dateHourPositions[dateHour], 0);
+                        graphics.FillRectangle(brush, 0f, 0f, HourScale, clipRectangle.Height);
+                        graphics.TranslateTransform(-dateHourPositions[dateHour], 0);
                     }
                 }
 
@@ -72,7 +70,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             if (GetDay(dateHour) != periodDay)
                             {
                                 var lineOffset = dateHourPositions[dateHour];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
                                 periodDay = GetDay(dateHour);
                             }
                             break;
@@ -81,7 +79,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             if (GetWeek(dateHour) != periodWeek)
                             {
                                 var lineOffset = dateHourPositions[dateHour];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
                                 periodWeek = GetWeek(dateHour);
                             }
                             break;
@@ -90,7 +88,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             if (GetMonth(dateHour) != periodMonth)
                             {
                                 var lineOffset = dateHourPositions[dateHour];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
                                 periodMonth = GetMonth(dateHour);
                             }
                             break;
@@ -99,7 +97,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             if (GetQuarter(dateHour) != periodQuarter)
                             {
                                 var lineOffset = dateHourPositions[dateHour];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
                                 periodQuarter = GetQuarter(dateHour);
                             }
                             break;
@@ -108,7 +106,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             if (GetYear(dateHour) != periodYear)
                             {
                                 var lineOffset = dateHourPositions[dateHour];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
                                 periodYear = GetYear(dateHour);
                             }
                             break;
@@ -116,22 +114,20 @@ namespace DalvoZa.ProjectDataControlLibrary
                 }
 
                 // Rows
-                int count = RowCount;
-                int firstVisibleRowIndex = firstRowIndex;
                 // lastRowIndex is inclusive, so one is added to get the loop's exclusive bound,
                 // and RowCount caps it. With lastRowIndex 19 and 15 rows, the loop stops after row
                 // 14.
-                int lastVisibleRowIndex = Math.Min(lastRowIndex + 1, count);
+                int lastVisibleRowIndex = Math.Min(lastRowIndex + 1, RowCount);
                 // The pen is cloned so the dotted style does not leak into DefaultParentPen
                 // wherever else it is used.
                 var parentLinePen = (Pen)DefaultParentPen.Clone();
                 parentLinePen.DashStyle = DashStyle.Dot;
-                for (int i = firstVisibleRowIndex; i < lastVisibleRowIndex; i++)
+                for (int i = firstRowIndex; i < lastVisibleRowIndex; i++)
                 {
                     if (!IsRowVisible(i))
                         continue;
-                    var y = GetPreviousDisplayedRowsHeight(i, firstVisibleRowIndex);
-                    g.DrawLine(parentLinePen, 0, y, clipRectangle.Width, y);
+                    var y = GetPreviousDisplayedRowsHeight(i, firstRowIndex);
+                    graphics.DrawLine(parentLinePen, 0, y, clipRectangle.Width, y);
                 }
                 parentLinePen.Dispose();
 
@@ -150,11 +146,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                             // their stored layout rectangle. Planned interruptions and planned
                             // progress get the same shift, so all of them line up.
                             rectangleF.Y += PlannedRectangleVerticalOffset;
-                            g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                            graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                             if (RectangleRadiusPercent == 0)
                             {
-                                g.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                g.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
                             }
                             else
                             {
@@ -171,16 +167,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 { } // For very small sizes, ignore rounded corners.
                                 if (path != null)
                                 {
-                                    g.FillPath(task.PlannedInterruptionBrush, path);
-                                    g.DrawPath(task.PlannedInterruptionPen, path);
+                                    graphics.FillPath(task.PlannedInterruptionBrush, path);
+                                    graphics.DrawPath(task.PlannedInterruptionPen, path);
                                 }
                                 else
                                 {
-                                    g.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                    g.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
                                 }
                             }
-                            g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                            graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                         }
                     }
                     foreach (var rectangle in plannedWorkRectangles.Keys) // Rectangle dictionary must be ordered by layout (left to right, top to bottom).
@@ -195,11 +191,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                         {
                             var rectangleF = (RectangleF)rectangle;
                             rectangleF.Y += PlannedRectangleVerticalOffset;
-                            g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                            graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                             if (RectangleRadiusPercent == 0)
                             {
-                                g.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                g.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
                             }
                             else
                             {
@@ -213,22 +209,22 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 { } // For very small sizes, ignore rounded corners.
                                 if (path != null)
                                 {
-                                    g.FillPath(task.PlannedWorkBrush, path);
-                                    g.DrawPath(task.PlannedPen, path);
+                                    graphics.FillPath(task.PlannedWorkBrush, path);
+                                    graphics.DrawPath(task.PlannedPen, path);
                                 }
                                 else
                                 {
-                                    g.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                    g.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
                                 }
                             }
-                            g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                            graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                         }
                         else if (ShowParentPlannedValues)
                         {
                             var rectangleF = (RectangleF)rectangle;
                             rectangleF.Y += PlannedRectangleVerticalOffset;
-                            g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                            graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                             // This is the summary bracket in local coordinates: a flat top and two
                             // downward points, each ExtraWidth wide, at the ends. With Width 100,
                             // Height 12 and ExtraWidth 4 the points are (0,0), (100,0), (100,8),
@@ -244,9 +240,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 								new PointF(ExtraWidth, rectangleF.Height), 
 								new PointF(0, rectangleF.Height - ExtraWidth), 
 							};
-                            g.FillPolygon(task.PlannedWorkBrush, points);
-                            g.DrawPolygon(task.PlannedPen, points);
-                            g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                            graphics.FillPolygon(task.PlannedWorkBrush, points);
+                            graphics.DrawPolygon(task.PlannedPen, points);
+                            graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                         }
                     }
 
@@ -265,10 +261,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 {
                                     var rectangleF = (RectangleF)rectangle;
                                     rectangleF.Y += PlannedRectangleVerticalOffset;
-                                    g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                                    graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                        graphics.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
                                     }
                                     else
                                     {
@@ -282,14 +278,14 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.FillPath(task.PlannedCompletedWorkBrush, path);
+                                            graphics.FillPath(task.PlannedCompletedWorkBrush, path);
                                         }
                                         else
                                         {
-                                            g.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                            graphics.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
                                         }
                                     }
-                                    g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                                    graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                                 }
                             }
                         }
@@ -301,11 +297,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                     foreach (var rectangle in interruptionRectangles.Keys)
                     {
                         var task = interruptionRectangles[rectangle];
-                        g.TranslateTransform(rectangle.X, rectangle.Y);
+                        graphics.TranslateTransform(rectangle.X, rectangle.Y);
                         if (RectangleRadiusPercent == 0)
                         {
-                            g.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
-                            g.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
+                            graphics.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
+                            graphics.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
                         }
                         else
                         {
@@ -319,16 +315,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                             { } // For very small sizes, ignore rounded corners.
                             if (path != null)
                             {
-                                g.FillPath(task.InterruptionBrush, path);
-                                g.DrawPath(task.InterruptionPen, path);
+                                graphics.FillPath(task.InterruptionBrush, path);
+                                graphics.DrawPath(task.InterruptionPen, path);
                             }
                             else
                             {
-                                g.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
-                                g.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
                             }
                         }
-                        g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                        graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                     }
 			    }
 
@@ -336,10 +332,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                 {
                     foreach (var rectangle in criticalRemainingRectangles.Keys)
                     {
-                        g.TranslateTransform(rectangle.X, rectangle.Y);
+                        graphics.TranslateTransform(rectangle.X, rectangle.Y);
                         if (RectangleRadiusPercent == 0)
                         {
-                            g.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
+                            graphics.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
                         }
                         else
                         {
@@ -353,14 +349,14 @@ namespace DalvoZa.ProjectDataControlLibrary
                             { } // For very small sizes, ignore rounded corners.
                             if (path != null)
                             {
-                                g.FillPath(CriticalRemainingBrush, path);
+                                graphics.FillPath(CriticalRemainingBrush, path);
                             }
                             else
                             {
-                                g.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
                             }
                         }
-                        g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                        graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                     }
                 }
 
@@ -373,11 +369,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                     {
                         if (!task.IsParent || (AllowUpdateParentTasks && !AutoManageParentTasks))
                         {
-                            g.TranslateTransform(rectangle.X, rectangle.Y);
+                            graphics.TranslateTransform(rectangle.X, rectangle.Y);
                             if (RectangleRadiusPercent == 0)
                             {
-                                g.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
-                                g.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
                             }
                             else
                             {
@@ -391,16 +387,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 { } // For very small sizes, ignore rounded corners.
                                 if (path != null)
                                 {
-                                    g.FillPath(task.WorkBrush, path);
-                                    g.DrawPath(task.Pen, path);
+                                    graphics.FillPath(task.WorkBrush, path);
+                                    graphics.DrawPath(task.Pen, path);
                                 }
                                 else
                                 {
-                                    g.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
-                                    g.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
+                                    graphics.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                    graphics.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
                                 }
                             }
-                            g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                            graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                         }
                         else
                         {
@@ -416,10 +412,10 @@ namespace DalvoZa.ProjectDataControlLibrary
 							    new PointF(ExtraWidth, rectangle.Height), 
 							    new PointF(0, rectangle.Height - ExtraWidth), 
 						    };
-                            g.TranslateTransform(rectangle.X, rectangle.Y);
-                            g.FillPolygon(task.ParentWorkBrush, points);
-                            g.DrawPolygon(task.ParentPen, points);
-                            g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                            graphics.TranslateTransform(rectangle.X, rectangle.Y);
+                            graphics.FillPolygon(task.ParentWorkBrush, points);
+                            graphics.DrawPolygon(task.ParentPen, points);
+                            graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                         }
                     }
                     else
@@ -432,10 +428,10 @@ namespace DalvoZa.ProjectDataControlLibrary
 							new PointF(rectangle.Width, rectangle.Height / 2), 
 							new PointF(rectangle.Width / 2, rectangle.Height), 
 						};
-                        g.TranslateTransform(rectangle.X, rectangle.Y);
-                        g.FillPolygon(task.ParentWorkBrush, points);
-                        g.DrawPolygon(task.ParentPen, points);
-                        g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                        graphics.TranslateTransform(rectangle.X, rectangle.Y);
+                        graphics.FillPolygon(task.ParentWorkBrush, points);
+                        graphics.DrawPolygon(task.ParentPen, points);
+                        graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                     }
                 }
                 if (ShowCompletedWork)
@@ -449,10 +445,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                             {
                                 if (!task.IsParent || (AllowUpdateParentTasks && !AutoManageParentTasks))
                                 {
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                        graphics.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
                                     }
                                     else
                                     {
@@ -466,14 +462,14 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.FillPath(task.CompletedWorkBrush, path);
+                                            graphics.FillPath(task.CompletedWorkBrush, path);
                                         }
                                         else
                                         {
-                                            g.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                            graphics.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                 }
                             }
                         }
@@ -492,7 +488,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // The image sits to the left of its point, with its right edge
                                 // ExtraWidth / 2 short of the point, and is vertically centred on
                                 // it. Indexes outside the image list are skipped.
-                                g.DrawImage(GanttImageList.Images[imageIndex], point.X - GanttImageList.ImageSize.Width - ExtraWidth / 2, point.Y - GanttImageList.ImageSize.Height / 2);
+                                graphics.DrawImage(GanttImageList.Images[imageIndex], point.X - GanttImageList.ImageSize.Width - ExtraWidth / 2, point.Y - GanttImageList.ImageSize.Height / 2);
                             }
                         }
                     }
@@ -526,10 +522,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // cap ends at the bottom of the rectangle, pointing down.
                                 case DependencyType.FinishStart:
                                 case DependencyType.StartFinish:
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.DrawLines(pen, new Point[] {
+                                        graphics.DrawLines(pen, new Point[] {
 										    new Point(0, 0),
 										    new Point(rectangle.Width, 0), 
 										    new Point(rectangle.Width, rectangle.Height), 
@@ -554,18 +550,18 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.DrawPath(pen, path);
+                                            graphics.DrawPath(pen, path);
                                         }
                                         else
                                         {
-                                            g.DrawLines(pen, new Point[] {
+                                            graphics.DrawLines(pen, new Point[] {
 										        new Point(0, 0),
 										        new Point(rectangle.Width, 0), 
 										        new Point(rectangle.Width, rectangle.Height), 
 									        });
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                                 // With Width 40, Height 20 and ExtraWidth 5 the points are (0,0),
                                 // (35,0), (35,20), (40,20). The line turns down ExtraWidth before
@@ -573,10 +569,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // FinishFinish mirrors this: it overshoots to 45 and comes back to
                                 // 40, so the arrow points left.
                                 case DependencyType.StartStart:
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.DrawLines(pen, new Point[] {
+                                        graphics.DrawLines(pen, new Point[] {
 										    new Point(0, 0),
 										    new Point((int)Math.Round(rectangle.Width - ExtraWidth), 0), 
 										    new Point((int)Math.Round(rectangle.Width - ExtraWidth), rectangle.Height), 
@@ -600,11 +596,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.DrawPath(pen, path);
+                                            graphics.DrawPath(pen, path);
                                         }
                                         else
                                         {
-                                            g.DrawLines(pen, new Point[] {
+                                            graphics.DrawLines(pen, new Point[] {
 										        new Point(0, 0),
 										        new Point((int)Math.Round(rectangle.Width- ExtraWidth), 0), 
 										        new Point((int)Math.Round(rectangle.Width - ExtraWidth), rectangle.Height), 
@@ -612,13 +608,13 @@ namespace DalvoZa.ProjectDataControlLibrary
 									        });
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                                 case DependencyType.FinishFinish:
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.DrawLines(pen, new Point[] {
+                                        graphics.DrawLines(pen, new Point[] {
 										    new Point(0, 0),
 										    new Point((int)Math.Round(rectangle.Width + ExtraWidth), 0), 
 										    new Point((int)Math.Round(rectangle.Width + ExtraWidth), rectangle.Height), 
@@ -642,11 +638,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.DrawPath(pen, path);
+                                            graphics.DrawPath(pen, path);
                                         }
                                         else
                                         {
-                                            g.DrawLines(pen, new Point[] {
+                                            graphics.DrawLines(pen, new Point[] {
 										        new Point(0, 0),
 										        new Point((int)Math.Round(rectangle.Width + ExtraWidth), 0), 
 										        new Point((int)Math.Round(rectangle.Width + ExtraWidth), rectangle.Height), 
@@ -654,7 +650,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 									        });
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                             }
                             pen.Dispose();
@@ -673,7 +669,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             var imageIndex = markerImages[point].Value.Value;
                             if (imageIndex >= 0 && imageIndex < MarkersImageList.Images.Count)
                             {
-                                g.DrawImage(MarkersImageList.Images[imageIndex], point.X - MarkersImageList.ImageSize.Width / 2, point.Y - MarkersImageList.ImageSize.Height / 2);
+                                graphics.DrawImage(MarkersImageList.Images[imageIndex], point.X - MarkersImageList.ImageSize.Width / 2, point.Y - MarkersImageList.ImageSize.Height / 2);
                             }
                         }
                     }
@@ -687,7 +683,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                 {
                     var pen = NowLinePen;
                     var nowX = dateHourPositions[now];
-                    g.DrawLine(pen, nowX, 0, nowX, clipRectangle.Height);
+                    graphics.DrawLine(pen, nowX, 0, nowX, clipRectangle.Height);
                 }
 
                 // && binds tighter than ||, so each flag pairs with its member name.
@@ -725,7 +721,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // has its own font, so text in a larger font sits lower relative
                                 // to its point. Font.Height is an integer, so a height of 13
                                 // becomes 6.
-                                g.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, point.X, point.Y - defaultStringFont.Height / 2);
+                                graphics.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, point.X, point.Y - defaultStringFont.Height / 2);
                             }
                             else
                             {
@@ -753,7 +749,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                     }
                                 else
                                     y = defaultStringFont.Height / 2;
-                                g.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, new PointF(point.X, point.Y - y), stringFormat);
+                                graphics.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, new PointF(point.X, point.Y - y), stringFormat);
                             }
                         }
                     }

@@ -226,7 +226,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 				var horizontalPageNumber = 1;
 				for (var dateTime = CurrentDate.Date; dateTime <= projectFinish; dateTime = dateTime.AddDays(1))
 				{
-					var intervals = Schedule.GetScheduleIntervals(dateTime);
+					Schedule.GetScheduleIntervals(dateTime);
 					for (var hour = 0; hour < 24; hour++)
 					{
 						var shouldShow = false;
@@ -575,7 +575,6 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 		private void DrawGanttHeader(Graphics graphics, RectangleF clipRectangle, Pen lightPen, Pen darkPen)
 		{
-			var g = graphics;
 			// Week handling follows the current thread culture, so Sunday-first and Monday-first
 			// cultures label weeks differently.
 			var firstDayOfWeek = Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
@@ -610,7 +609,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								{
 									var lastDayX = GetShowingDateHourPosition(lastDayTime);
 
-									DrawScaleRectangle(g, lastDayX, hourX, 0,
+									DrawScaleRectangle(graphics, lastDayX, hourX, 0,
 										(MajorScaleDateFormatDelegate != null)
 											? MajorScaleDateFormatDelegate(lastDay)
 											: lastDay.ToLongDateString(),
@@ -626,7 +625,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								if (lastWeekTime > DateTime.MinValue)
 								{
 									var lastWeekX = GetShowingDateHourPosition(lastWeekTime);
-									DrawScaleRectangle(g, lastWeekX, hourX, 1,
+									DrawScaleRectangle(graphics, lastWeekX, hourX, 1,
 										(MinorScaleDateFormatDelegate != null)
 											? MinorScaleDateFormatDelegate(lastWeekTime)
 											: lastWeekTime.ToString("HH"), brushForeColor,
@@ -651,7 +650,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 										lastWeekDateTime = lastWeekDateTime.AddDays(1);
 									var weekX = GetShowingDateHourPosition(lastWeekDateTime);
 
-									DrawScaleRectangle(g, lastWeekX, weekX, dayX, 0,
+									DrawScaleRectangle(graphics, lastWeekX, weekX, dayX, 0,
 										(MajorScaleDateFormatDelegate != null)
 											? MajorScaleDateFormatDelegate(lastWeekDateTime)
 											: lastWeekDateTime.ToShortDateString(),
@@ -664,10 +663,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 							{
 								if (lastDay > DateTime.MinValue)
 								{
-									var dayDateTime = lastDayTime;
-									var lastDayX = GetShowingDateHourPosition(dayDateTime);
+									var lastDayX = GetShowingDateHourPosition(lastDayTime);
 
-									DrawScaleRectangle(g, lastDayX, dayX, 1,
+									DrawScaleRectangle(graphics, lastDayX, dayX, 1,
 										(MinorScaleDateFormatDelegate != null)
 											? MinorScaleDateFormatDelegate(lastDay)
 											: (lastDay.ToString("dddd").Length > 0
@@ -689,7 +687,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 									// Month name with its first letter capitalized; January also
 									// carries the year.
-									DrawScaleRectangle(g, lastMonthX, weekMonthsScaleDayX, 0,
+									DrawScaleRectangle(graphics, lastMonthX, weekMonthsScaleDayX, 0,
 										(MajorScaleDateFormatDelegate != null)
 											? MajorScaleDateFormatDelegate(lastMonth)
 											: string.Format("{0}{1}",
@@ -711,7 +709,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								{
 									var lastWeekX = GetShowingDateHourPosition(lastWeekTime);
 
-									DrawScaleRectangle(g, lastWeekX, weekMonthsScaleDayX, 1,
+									DrawScaleRectangle(graphics, lastWeekX, weekMonthsScaleDayX, 1,
 										(MinorScaleDateFormatDelegate != null)
 											? MinorScaleDateFormatDelegate(lastWeek)
 											: lastWeek.Day.ToString(), brushForeColor, clipRectangle.Height,
@@ -729,7 +727,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								{
 									var lastQuarterX = GetShowingDateHourPosition(lastQuarterTime);
 
-									DrawScaleRectangle(g, lastQuarterX, quarterMonthsScaleDayX, 0,
+									DrawScaleRectangle(graphics, lastQuarterX, quarterMonthsScaleDayX, 0,
 										(MajorScaleDateFormatDelegate != null)
 											? MajorScaleDateFormatDelegate(lastQuarter)
 											: string.Format("{0}{1}", GetQuarterName(lastQuarter),
@@ -747,7 +745,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								{
 									var lastMonthX = GetShowingDateHourPosition(lastMonthTime);
 
-									DrawScaleRectangle(g, lastMonthX, quarterMonthsScaleDayX, 1,
+									DrawScaleRectangle(graphics, lastMonthX, quarterMonthsScaleDayX, 1,
 										(MinorScaleDateFormatDelegate != null)
 											? MinorScaleDateFormatDelegate(lastMonth)
 											: (lastMonth.ToString("MMMM").Length > 0
@@ -768,7 +766,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								{
 									var lastYearX = GetShowingDateHourPosition(lastYearTime);
 
-									DrawScaleRectangle(g, lastYearX, yearQuartersScaleDayX, 0,
+									DrawScaleRectangle(graphics, lastYearX, yearQuartersScaleDayX, 0,
 										(MajorScaleDateFormatDelegate != null)
 											? MajorScaleDateFormatDelegate(lastYear)
 											: lastYear.ToString("yyyy"), brushForeColor, clipRectangle.Height,
@@ -783,7 +781,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 								{
 									var lastQuarterX = GetShowingDateHourPosition(lastQuarterTime);
 
-									DrawScaleRectangle(g, lastQuarterX, yearQuartersScaleDayX, 1,
+									DrawScaleRectangle(graphics, lastQuarterX, yearQuartersScaleDayX, 1,
 										(MinorScaleDateFormatDelegate != null)
 											? MinorScaleDateFormatDelegate(lastQuarter)
 											: GetQuarterName(lastQuarter), brushForeColor, clipRectangle.Height,
