@@ -744,7 +744,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         case StringAlignment.Far:
                                             // Because y is subtracted from point.Y, the value -3
                                             // puts the text 3 pixels below the anchor point.
-                                            y = -1 * 3; // Non-improved, to be consistent with strings without string format defined.
+                                            y = -3; // Non-improved, to be consistent with strings without string format defined.
                                             break;
                                     }
                                 else

@@ -238,7 +238,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 						// date, or falls on a working day while nonworking daytime is shown.
 						if (ShowNonworkingDays)
 						{
-							if (hasWorkingTimeFromSpecificDay || (ShowNonworkingDaytime ? true : Schedule.HasWorkingDaytime(hour, hour + 1)))
+							if (hasWorkingTimeFromSpecificDay || (ShowNonworkingDaytime || Schedule.HasWorkingDaytime(hour, hour + 1)))
 								shouldShow = true;
 						}
 						else

@@ -929,7 +929,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 							print = true;
 						}
 					}
-					else if (hasWorkingDayTime || (ShowNonworkingDaytime && isWorkingDay != false)) {
+					else if (hasWorkingDayTime || (ShowNonworkingDaytime && isWorkingDay)) {
 						print = true;
 					}
 
