@@ -18,8 +18,6 @@ namespace DalvoZa.ProjectDataControlLibrary
 
         private void DrawGantt(Graphics graphics, RectangleF clipRectangle, int firstRowIndex, int lastRowIndex)
         {
-            var g = graphics;
-
             // All layout dictionaries below are read under syncRoot. Code that rebuilds them must
             // take the same lock, or this loop could enumerate a collection while it changes.
             lock (syncRoot)
@@ -28,28 +26,28 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (HourScale >= 0.25f)
                 {
                     var nonworkingTimeBrush = NonworkingTimeBrush;
-                    foreach (var t in nonworkingHours)
+                    foreach (var dateHour in nonworkingHours)
                     {
                         // Each fill is made at the origin and moved by a translation that is
                         // undone right after. Every translate in this method is paired this way,
                         // and an exception between a pair would leave the transform shifted for
                         // all later layers.
-                        g.TranslateTransform(dateHourPositions[t], 0);
-                        g.FillRectangle(GetBrush(t, nonworkingTimeBrush), 0f, 0f, HourScale, clipRectangle.Height);
-                        g.TranslateTransform(-dateHourPositions[t], 0);
+                        graphics.TranslateTransform(dateHourPositions[dateHour], 0);
+                        graphics.FillRectangle(GetBrush(dateHour, nonworkingTimeBrush), 0f, 0f, HourScale, clipRectangle.Height);
+                        graphics.TranslateTransform(-dateHourPositions[dateHour], 0);
                     }
                     // Hours already shaded as nonworking are skipped so they are not painted
                     // twice.
-                    foreach (var t in showingHours)
+                    foreach (var dateHour in showingHours)
                     {
-                        if (nonworkingHours.Contains(t))
+                        if (nonworkingHours.Contains(dateHour))
                             continue;
-                        var brush = GetBrush(t, null);
+                        var brush = GetBrush(dateHour, null);
                         if (brush == null)
                             continue;
-                        g.TranslateTransform(dateHourPositions[t], 0);
-                        g.FillRectangle(brush, 0f, 0f, HourScale, clipRectangle.Height);
-                        g.TranslateTransform(-dateHourPositions[t], 0);
+                        graphics.TranslateTransform(dateHourPositions[dateHour], 0);
+                        graphics.FillRectangle(brush, 0f, 0f, HourScale, clipRectangle.Height);
+                        graphics.TranslateTransform(-dateHourPositions[dateHour], 0);
                     }
                 }
 
@@ -63,75 +61,73 @@ namespace DalvoZa.ProjectDataControlLibrary
                 // last one seen. The keys therefore have to come in time order, or one period gets
                 // several lines. Only the tracker for the current ScaleType changes; the others
                 // stay at DateTime.MinValue.
-                foreach (var t in dateHourPositions.Keys)
+                foreach (var dateHour in dateHourPositions.Keys)
                 {
                     switch (ScaleType)
                     {
                         case ScaleType.Days:
                             // Days (and time scale < days)
-                            if (GetDay(t) != periodDay)
+                            if (GetDay(dateHour) != periodDay)
                             {
-                                var lineOffset = dateHourPositions[t];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodDay = GetDay(t);
+                                var lineOffset = dateHourPositions[dateHour];
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                periodDay = GetDay(dateHour);
                             }
                             break;
                         case ScaleType.Weeks:
                             // Weeks
-                            if (GetWeek(t) != periodWeek)
+                            if (GetWeek(dateHour) != periodWeek)
                             {
-                                var lineOffset = dateHourPositions[t];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodWeek = GetWeek(t);
+                                var lineOffset = dateHourPositions[dateHour];
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                periodWeek = GetWeek(dateHour);
                             }
                             break;
                         case ScaleType.Months:
                             // Months
-                            if (GetMonth(t) != periodMonth)
+                            if (GetMonth(dateHour) != periodMonth)
                             {
-                                var lineOffset = dateHourPositions[t];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodMonth = GetMonth(t);
+                                var lineOffset = dateHourPositions[dateHour];
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                periodMonth = GetMonth(dateHour);
                             }
                             break;
                         case ScaleType.Quarters:
                             // Quarters
-                            if (GetQuarter(t) != periodQuarter)
+                            if (GetQuarter(dateHour) != periodQuarter)
                             {
-                                var lineOffset = dateHourPositions[t];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodQuarter = GetQuarter(t);
+                                var lineOffset = dateHourPositions[dateHour];
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                periodQuarter = GetQuarter(dateHour);
                             }
                             break;
                         case ScaleType.Years:
                             // Years
-                            if (GetYear(t) != periodYear)
+                            if (GetYear(dateHour) != periodYear)
                             {
-                                var lineOffset = dateHourPositions[t];
-                                g.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
-                                periodYear = GetYear(t);
+                                var lineOffset = dateHourPositions[dateHour];
+                                graphics.DrawLine(periodLine, lineOffset, 0, lineOffset, clipRectangle.Height);
+                                periodYear = GetYear(dateHour);
                             }
                             break;
                     }
                 }
 
                 // Rows
-                int count = RowCount;
-                int firstVisibleRowIndex = firstRowIndex;
                 // lastRowIndex is inclusive, so one is added to get the loop's exclusive bound,
                 // and RowCount caps it. With lastRowIndex 19 and 15 rows, the loop stops after row
                 // 14.
-                int lastVisibleRowIndex = Math.Min(lastRowIndex + 1, count);
+                int lastVisibleRowIndex = Math.Min(lastRowIndex + 1, RowCount);
                 // The pen is cloned so the dotted style does not leak into DefaultParentPen
                 // wherever else it is used.
                 var parentLinePen = (Pen)DefaultParentPen.Clone();
                 parentLinePen.DashStyle = DashStyle.Dot;
-                for (int i = firstVisibleRowIndex; i < lastVisibleRowIndex; i++)
+                for (int i = firstRowIndex; i < lastVisibleRowIndex; i++)
                 {
                     if (!IsRowVisible(i))
                         continue;
-                    var y = GetPreviousDisplayedRowsHeight(i, firstVisibleRowIndex);
-                    g.DrawLine(parentLinePen, 0, y, clipRectangle.Width, y);
+                    var y = GetPreviousDisplayedRowsHeight(i, firstRowIndex);
+                    graphics.DrawLine(parentLinePen, 0, y, clipRectangle.Width, y);
                 }
                 parentLinePen.Dispose();
 
@@ -150,11 +146,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                             // their stored layout rectangle. Planned interruptions and planned
                             // progress get the same shift, so all of them line up.
                             rectangleF.Y += PlannedRectangleVerticalOffset;
-                            g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                            graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                             if (RectangleRadiusPercent == 0)
                             {
-                                g.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                g.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
                             }
                             else
                             {
@@ -171,16 +167,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 { } // For very small sizes, ignore rounded corners.
                                 if (path != null)
                                 {
-                                    g.FillPath(task.PlannedInterruptionBrush, path);
-                                    g.DrawPath(task.PlannedInterruptionPen, path);
+                                    graphics.FillPath(task.PlannedInterruptionBrush, path);
+                                    graphics.DrawPath(task.PlannedInterruptionPen, path);
                                 }
                                 else
                                 {
-                                    g.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                    g.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.FillRectangle(task.PlannedInterruptionBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.DrawRectangle(task.PlannedInterruptionPen, 0, 0, rectangleF.Width, rectangleF.Height);
                                 }
                             }
-                            g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                            graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                         }
                     }
                     foreach (var rectangle in plannedWorkRectangles.Keys) // Rectangle dictionary must be ordered by layout (left to right, top to bottom).
@@ -195,11 +191,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                         {
                             var rectangleF = (RectangleF)rectangle;
                             rectangleF.Y += PlannedRectangleVerticalOffset;
-                            g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                            graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                             if (RectangleRadiusPercent == 0)
                             {
-                                g.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                g.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                graphics.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
                             }
                             else
                             {
@@ -213,22 +209,22 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 { } // For very small sizes, ignore rounded corners.
                                 if (path != null)
                                 {
-                                    g.FillPath(task.PlannedWorkBrush, path);
-                                    g.DrawPath(task.PlannedPen, path);
+                                    graphics.FillPath(task.PlannedWorkBrush, path);
+                                    graphics.DrawPath(task.PlannedPen, path);
                                 }
                                 else
                                 {
-                                    g.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
-                                    g.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.FillRectangle(task.PlannedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                    graphics.DrawRectangle(task.PlannedPen, 0, 0, rectangleF.Width, rectangleF.Height);
                                 }
                             }
-                            g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                            graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                         }
                         else if (ShowParentPlannedValues)
                         {
                             var rectangleF = (RectangleF)rectangle;
                             rectangleF.Y += PlannedRectangleVerticalOffset;
-                            g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                            graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                             // This is the summary bracket in local coordinates: a flat top and two
                             // downward points, each ExtraWidth wide, at the ends. With Width 100,
                             // Height 12 and ExtraWidth 4 the points are (0,0), (100,0), (100,8),
@@ -244,9 +240,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 								new PointF(ExtraWidth, rectangleF.Height), 
 								new PointF(0, rectangleF.Height - ExtraWidth), 
 							};
-                            g.FillPolygon(task.PlannedWorkBrush, points);
-                            g.DrawPolygon(task.PlannedPen, points);
-                            g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                            graphics.FillPolygon(task.PlannedWorkBrush, points);
+                            graphics.DrawPolygon(task.PlannedPen, points);
+                            graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                         }
                     }
 
@@ -265,10 +261,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 {
                                     var rectangleF = (RectangleF)rectangle;
                                     rectangleF.Y += PlannedRectangleVerticalOffset;
-                                    g.TranslateTransform(rectangleF.X, rectangleF.Y);
+                                    graphics.TranslateTransform(rectangleF.X, rectangleF.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                        graphics.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
                                     }
                                     else
                                     {
@@ -282,14 +278,14 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.FillPath(task.PlannedCompletedWorkBrush, path);
+                                            graphics.FillPath(task.PlannedCompletedWorkBrush, path);
                                         }
                                         else
                                         {
-                                            g.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
+                                            graphics.FillRectangle(task.PlannedCompletedWorkBrush, 0, 0, rectangleF.Width, rectangleF.Height);
                                         }
                                     }
-                                    g.TranslateTransform(-rectangleF.X, -rectangleF.Y);
+                                    graphics.TranslateTransform(-rectangleF.X, -rectangleF.Y);
                                 }
                             }
                         }
@@ -301,11 +297,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                     foreach (var rectangle in interruptionRectangles.Keys)
                     {
                         var task = interruptionRectangles[rectangle];
-                        g.TranslateTransform(rectangle.X, rectangle.Y);
+                        graphics.TranslateTransform(rectangle.X, rectangle.Y);
                         if (RectangleRadiusPercent == 0)
                         {
-                            g.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
-                            g.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
+                            graphics.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
+                            graphics.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
                         }
                         else
                         {
@@ -319,16 +315,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                             { } // For very small sizes, ignore rounded corners.
                             if (path != null)
                             {
-                                g.FillPath(task.InterruptionBrush, path);
-                                g.DrawPath(task.InterruptionPen, path);
+                                graphics.FillPath(task.InterruptionBrush, path);
+                                graphics.DrawPath(task.InterruptionPen, path);
                             }
                             else
                             {
-                                g.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
-                                g.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.FillRectangle(task.InterruptionBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.DrawRectangle(task.InterruptionPen, 0, 0, rectangle.Width, rectangle.Height);
                             }
                         }
-                        g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                        graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                     }
 			    }
 
@@ -336,10 +332,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                 {
                     foreach (var rectangle in criticalRemainingRectangles.Keys)
                     {
-                        g.TranslateTransform(rectangle.X, rectangle.Y);
+                        graphics.TranslateTransform(rectangle.X, rectangle.Y);
                         if (RectangleRadiusPercent == 0)
                         {
-                            g.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
+                            graphics.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
                         }
                         else
                         {
@@ -353,14 +349,14 @@ namespace DalvoZa.ProjectDataControlLibrary
                             { } // For very small sizes, ignore rounded corners.
                             if (path != null)
                             {
-                                g.FillPath(CriticalRemainingBrush, path);
+                                graphics.FillPath(CriticalRemainingBrush, path);
                             }
                             else
                             {
-                                g.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.FillRectangle(CriticalRemainingBrush, 0, 0, rectangle.Width, rectangle.Height);
                             }
                         }
-                        g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                        graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                     }
                 }
 
@@ -373,11 +369,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                     {
                         if (!task.IsParent || (AllowUpdateParentTasks && !AutoManageParentTasks))
                         {
-                            g.TranslateTransform(rectangle.X, rectangle.Y);
+                            graphics.TranslateTransform(rectangle.X, rectangle.Y);
                             if (RectangleRadiusPercent == 0)
                             {
-                                g.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
-                                g.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                graphics.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
                             }
                             else
                             {
@@ -391,16 +387,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 { } // For very small sizes, ignore rounded corners.
                                 if (path != null)
                                 {
-                                    g.FillPath(task.WorkBrush, path);
-                                    g.DrawPath(task.Pen, path);
+                                    graphics.FillPath(task.WorkBrush, path);
+                                    graphics.DrawPath(task.Pen, path);
                                 }
                                 else
                                 {
-                                    g.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
-                                    g.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
+                                    graphics.FillRectangle(task.WorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                    graphics.DrawRectangle(task.Pen, 0, 0, rectangle.Width, rectangle.Height);
                                 }
                             }
-                            g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                            graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                         }
                         else
                         {
@@ -416,10 +412,10 @@ namespace DalvoZa.ProjectDataControlLibrary
 							    new PointF(ExtraWidth, rectangle.Height), 
 							    new PointF(0, rectangle.Height - ExtraWidth), 
 						    };
-                            g.TranslateTransform(rectangle.X, rectangle.Y);
-                            g.FillPolygon(task.ParentWorkBrush, points);
-                            g.DrawPolygon(task.ParentPen, points);
-                            g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                            graphics.TranslateTransform(rectangle.X, rectangle.Y);
+                            graphics.FillPolygon(task.ParentWorkBrush, points);
+                            graphics.DrawPolygon(task.ParentPen, points);
+                            graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                         }
                     }
                     else
@@ -432,10 +428,10 @@ namespace DalvoZa.ProjectDataControlLibrary
 							new PointF(rectangle.Width, rectangle.Height / 2), 
 							new PointF(rectangle.Width / 2, rectangle.Height), 
 						};
-                        g.TranslateTransform(rectangle.X, rectangle.Y);
-                        g.FillPolygon(task.ParentWorkBrush, points);
-                        g.DrawPolygon(task.ParentPen, points);
-                        g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                        graphics.TranslateTransform(rectangle.X, rectangle.Y);
+                        graphics.FillPolygon(task.ParentWorkBrush, points);
+                        graphics.DrawPolygon(task.ParentPen, points);
+                        graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                     }
                 }
                 if (ShowCompletedWork)
@@ -449,10 +445,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                             {
                                 if (!task.IsParent || (AllowUpdateParentTasks && !AutoManageParentTasks))
                                 {
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                        graphics.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
                                     }
                                     else
                                     {
@@ -466,14 +462,14 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.FillPath(task.CompletedWorkBrush, path);
+                                            graphics.FillPath(task.CompletedWorkBrush, path);
                                         }
                                         else
                                         {
-                                            g.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
+                                            graphics.FillRectangle(task.CompletedWorkBrush, 0, 0, rectangle.Width, rectangle.Height);
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                 }
                             }
                         }
@@ -492,7 +488,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // The image sits to the left of its point, with its right edge
                                 // ExtraWidth / 2 short of the point, and is vertically centred on
                                 // it. Indexes outside the image list are skipped.
-                                g.DrawImage(GanttImageList.Images[imageIndex], point.X - GanttImageList.ImageSize.Width - ExtraWidth / 2, point.Y - GanttImageList.ImageSize.Height / 2);
+                                graphics.DrawImage(GanttImageList.Images[imageIndex], point.X - GanttImageList.ImageSize.Width - ExtraWidth / 2, point.Y - GanttImageList.ImageSize.Height / 2);
                             }
                         }
                     }
@@ -526,10 +522,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // cap ends at the bottom of the rectangle, pointing down.
                                 case DependencyType.FinishStart:
                                 case DependencyType.StartFinish:
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.DrawLines(pen, new Point[] {
+                                        graphics.DrawLines(pen, new Point[] {
 										    new Point(0, 0),
 										    new Point(rectangle.Width, 0), 
 										    new Point(rectangle.Width, rectangle.Height), 
@@ -554,18 +550,18 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.DrawPath(pen, path);
+                                            graphics.DrawPath(pen, path);
                                         }
                                         else
                                         {
-                                            g.DrawLines(pen, new Point[] {
+                                            graphics.DrawLines(pen, new Point[] {
 										        new Point(0, 0),
 										        new Point(rectangle.Width, 0), 
 										        new Point(rectangle.Width, rectangle.Height), 
 									        });
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                                 // With Width 40, Height 20 and ExtraWidth 5 the points are (0,0),
                                 // (35,0), (35,20), (40,20). The line turns down ExtraWidth before
@@ -573,10 +569,10 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // FinishFinish mirrors this: it overshoots to 45 and comes back to
                                 // 40, so the arrow points left.
                                 case DependencyType.StartStart:
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.DrawLines(pen, new Point[] {
+                                        graphics.DrawLines(pen, new Point[] {
 										    new Point(0, 0),
 										    new Point((int)Math.Round(rectangle.Width - ExtraWidth), 0), 
 										    new Point((int)Math.Round(rectangle.Width - ExtraWidth), rectangle.Height), 
@@ -600,11 +596,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.DrawPath(pen, path);
+                                            graphics.DrawPath(pen, path);
                                         }
                                         else
                                         {
-                                            g.DrawLines(pen, new Point[] {
+                                            graphics.DrawLines(pen, new Point[] {
 										        new Point(0, 0),
 										        new Point((int)Math.Round(rectangle.Width- ExtraWidth), 0), 
 										        new Point((int)Math.Round(rectangle.Width - ExtraWidth), rectangle.Height), 
@@ -612,13 +608,13 @@ namespace DalvoZa.ProjectDataControlLibrary
 									        });
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                                 case DependencyType.FinishFinish:
-                                    g.TranslateTransform(rectangle.X, rectangle.Y);
+                                    graphics.TranslateTransform(rectangle.X, rectangle.Y);
                                     if (RectangleRadiusPercent == 0)
                                     {
-                                        g.DrawLines(pen, new Point[] {
+                                        graphics.DrawLines(pen, new Point[] {
 										    new Point(0, 0),
 										    new Point((int)Math.Round(rectangle.Width + ExtraWidth), 0), 
 										    new Point((int)Math.Round(rectangle.Width + ExtraWidth), rectangle.Height), 
@@ -642,11 +638,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         { } // For very small sizes, ignore rounded corners.
                                         if (path != null)
                                         {
-                                            g.DrawPath(pen, path);
+                                            graphics.DrawPath(pen, path);
                                         }
                                         else
                                         {
-                                            g.DrawLines(pen, new Point[] {
+                                            graphics.DrawLines(pen, new Point[] {
 										        new Point(0, 0),
 										        new Point((int)Math.Round(rectangle.Width + ExtraWidth), 0), 
 										        new Point((int)Math.Round(rectangle.Width + ExtraWidth), rectangle.Height), 
@@ -654,7 +650,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 									        });
                                         }
                                     }
-                                    g.TranslateTransform(-rectangle.X, -rectangle.Y);
+                                    graphics.TranslateTransform(-rectangle.X, -rectangle.Y);
                                     break;
                             }
                             pen.Dispose();
@@ -673,7 +669,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                             var imageIndex = markerImages[point].Value.Value;
                             if (imageIndex >= 0 && imageIndex < MarkersImageList.Images.Count)
                             {
-                                g.DrawImage(MarkersImageList.Images[imageIndex], point.X - MarkersImageList.ImageSize.Width / 2, point.Y - MarkersImageList.ImageSize.Height / 2);
+                                graphics.DrawImage(MarkersImageList.Images[imageIndex], point.X - MarkersImageList.ImageSize.Width / 2, point.Y - MarkersImageList.ImageSize.Height / 2);
                             }
                         }
                     }
@@ -686,8 +682,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                 if (dateHourPositions.ContainsKey(now))
                 {
                     var pen = NowLinePen;
-                    var width = dateHourPositions[now];
-                    g.DrawLine(pen, width, 0, width, clipRectangle.Height);
+                    var nowX = dateHourPositions[now];
+                    graphics.DrawLine(pen, nowX, 0, nowX, clipRectangle.Height);
                 }
 
                 // && binds tighter than ||, so each flag pairs with its member name.
@@ -725,7 +721,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // has its own font, so text in a larger font sits lower relative
                                 // to its point. Font.Height is an integer, so a height of 13
                                 // becomes 6.
-                                g.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, point.X, point.Y - defaultStringFont.Height / 2);
+                                graphics.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, point.X, point.Y - defaultStringFont.Height / 2);
                             }
                             else
                             {
@@ -748,12 +744,12 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         case StringAlignment.Far:
                                             // Because y is subtracted from point.Y, the value -3
                                             // puts the text 3 pixels below the anchor point.
-                                            y = -1 * 3; // Non-improved, to be consistent with strings without string format defined.
+                                            y = -3; // Non-improved, to be consistent with strings without string format defined.
                                             break;
                                     }
                                 else
                                     y = defaultStringFont.Height / 2;
-                                g.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, new PointF(point.X, point.Y - y), stringFormat);
+                                graphics.DrawString(text, stringFont ?? defaultStringFont, stringBrush ?? defaultStringBrush, new PointF(point.X, point.Y - y), stringFormat);
                             }
                         }
                     }
