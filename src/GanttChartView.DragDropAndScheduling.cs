@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Drawing.Printing;
-using sio = System.IO;
 using DalvoZa.Licensing;
 
 namespace DalvoZa.ProjectDataControlLibrary

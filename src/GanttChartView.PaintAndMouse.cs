@@ -7,7 +7,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using DalvoZa.Licensing;
-using DataColumn = System.Data.DataColumn;
 
 namespace DalvoZa.ProjectDataControlLibrary
 {
