@@ -117,13 +117,13 @@ namespace DalvoZa.ProjectDataControlLibrary
                             // is centred vertically. For a 20-pixel row at 0.6, the space is 8,
                             // the bar height 12, and top = previous rows + 4.
                             var previousHeight = GetPreviousDisplayedRowsHeight(i, firstVisibleRowIndex);
-                            float height2 = Math.Min(RectangleFixedHeight ? TasksTreeGrid.RowTemplate.Height : GetRowHeight(i), GetRowHeight(i));
-                            float singleSideSpace = height2 * (1 - RectangleHeightPercent);
-                            height2 -= singleSideSpace;
-                            float top = previousHeight + singleSideSpace / 2;
+                            float barHeight = Math.Min(RectangleFixedHeight ? TasksTreeGrid.RowTemplate.Height : GetRowHeight(i), GetRowHeight(i));
+                            float spaceAroundBar = barHeight * (1 - RectangleHeightPercent);
+                            barHeight -= spaceAroundBar;
+                            float top = previousHeight + spaceAroundBar / 2;
                             // This stays empty when the row gets no bar, for example a leaf with
                             // zero work, and the top and bottom texts are skipped then. All bar
-                            // and planned rectangles of a row share top and height2, so whichever
+                            // and planned rectangles of a row share top and barHeight, so whichever
                             // was assigned last gives the same Y.
                             Rectangle workRectangle = Rectangle.Empty;
                             if (!task.IsMilestone)
@@ -146,7 +146,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                             var startFinish = startFinishes[j];
                                             float left = GetShowingPosition(startFinish.Key, width);
                                             float right = GetShowingPosition(startFinish.Value, width);
-                                            workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                            workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                             // When rounding makes two rectangles identical, the
                                             // first task to claim one keeps it.
                                             if (!workRectangles.ContainsKey(workRectangle)) workRectangles.Add(workRectangle, task);
@@ -156,7 +156,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                 var nextStartFinish = startFinishes[j + 1];
                                                 left = GetShowingPosition(startFinish.Value, width);
                                                 right = GetShowingPosition(nextStartFinish.Key, width);
-                                                var interruptionRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                                var interruptionRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                                 // An interruption that rounds to the same rectangle
                                                 // as a work segment is not added.
                                                 if (!interruptionRectangles.ContainsKey(interruptionRectangle) && !workRectangles.ContainsKey(interruptionRectangle))
@@ -176,12 +176,12 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                 float left = GetShowingPosition(criticalRemainingFinish, width);
                                                 if (left < criticalRemainingWidth)
                                                 {
-                                                    var criticalRemainingRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(criticalRemainingWidth - left), (int)Math.Round(height2));
+                                                    var criticalRemainingRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(criticalRemainingWidth - left), (int)Math.Round(barHeight));
                                                     criticalRemainingRectangles.Add(criticalRemainingRectangle, task);
                                                 }
                                             }
                                             // Add critical remaining string
-                                            var position = new Point((int)Math.Round(criticalRemainingWidth), (int)Math.Round(top + height2 / 2));
+                                            var position = new Point((int)Math.Round(criticalRemainingWidth), (int)Math.Round(top + barHeight / 2));
                                             var timeSpanCriticalRemainings = GetTransformedWork(Schedule.GetDifference(criticalRemainingFinish, projectFinish));
                                             if (!criticalRemainingStrings.ContainsKey(position))
                                                 criticalRemainingStrings.Add(position, new KeyValuePair<KeyValuePair<Font, Brush>, KeyValuePair<StringFormat, string>>(
@@ -197,7 +197,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                 var startFinish = startFinishes[j];
                                                 float left = GetShowingPosition(startFinish.Key, width);
                                                 float right = GetShowingPosition(startFinish.Value, width);
-                                                workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                                workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                                 if (!plannedWorkRectangles.ContainsKey(workRectangle)) plannedWorkRectangles.Add(workRectangle, task);
                                                 if (j + 1 < startFinishes.Count)
                                                 {
@@ -205,7 +205,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                     var nextStartFinish = startFinishes[j + 1];
                                                     left = GetShowingPosition(startFinish.Value, width);
                                                     right = GetShowingPosition(nextStartFinish.Key, width);
-                                                    var interruptionRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                                    var interruptionRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                                     if (!plannedInterruptionRectangles.ContainsKey(interruptionRectangle) && !plannedWorkRectangles.ContainsKey(interruptionRectangle))
                                                         plannedInterruptionRectangles.Add(interruptionRectangle, task);
                                                 }
@@ -226,8 +226,8 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                 float right = GetShowingPosition(startFinish.Value, width);
                                                 // The completed bar is CompletedWorkHeightPercent of
                                                 // the bar height, centred, then moved down 1 pixel.
-                                                // With height2 12 at 0.5, it is 6 high at top + 4.
-                                                completedWorkRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top + 1 + (height2 - height2 * CompletedWorkHeightPercent) / 2), (int)Math.Round(right - left), (int)Math.Round(height2 * CompletedWorkHeightPercent));
+                                                // With barHeight 12 at 0.5, it is 6 high at top + 4.
+                                                completedWorkRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top + 1 + (barHeight - barHeight * CompletedWorkHeightPercent) / 2), (int)Math.Round(right - left), (int)Math.Round(barHeight * CompletedWorkHeightPercent));
                                                 if (!completedWorkRectangles.ContainsKey(completedWorkRectangle))
                                                     completedWorkRectangles.Add(completedWorkRectangle, task);
                                             }
@@ -239,7 +239,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                     var startFinish = startFinishes[j];
                                                     float left = GetShowingPosition(startFinish.Key, width);
                                                     float right = GetShowingPosition(startFinish.Value, width);
-                                                    completedWorkRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top + 1 + (height2 - height2 * CompletedWorkHeightPercent) / 2), (int)Math.Round(right - left), (int)Math.Round(height2 * CompletedWorkHeightPercent));
+                                                    completedWorkRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top + 1 + (barHeight - barHeight * CompletedWorkHeightPercent) / 2), (int)Math.Round(right - left), (int)Math.Round(barHeight * CompletedWorkHeightPercent));
                                                     if (!plannedCompletedWorkRectangles.ContainsKey(completedWorkRectangle))
                                                         plannedCompletedWorkRectangles.Add(completedWorkRectangle, task);
                                                 }
@@ -267,7 +267,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                             if (subtaskFinish > taskFinish) taskFinish = subtaskFinish;
                                         }
                                         float right = GetShowingPosition(taskFinish, width) + ExtraWidth;
-                                        workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                        workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                         if (!workRectangles.ContainsKey(workRectangle)) workRectangles.Add(workRectangle, task);
                                     }
                                     else
@@ -279,7 +279,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         var taskFinish = Schedule.GetFinish(taskStart, task.Work, task.Interruptions.ToDictionary());
                                         float left = GetShowingPosition(taskStart, width) - ExtraWidth;
                                         float right = GetShowingPosition(taskFinish, width) + ExtraWidth;
-                                        workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                        workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                         if (!workRectangles.ContainsKey(workRectangle)) workRectangles.Add(workRectangle, task);
                                     }
                                     // Draw also planned rects
@@ -291,7 +291,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                             var startFinish = startFinishes[j];
                                             float left = GetShowingPosition(startFinish.Key, width);
                                             float right = GetShowingPosition(startFinish.Value, width);
-                                            workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                            workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                             if (!plannedWorkRectangles.ContainsKey(workRectangle)) plannedWorkRectangles.Add(workRectangle, task);
                                             if (j + 1 < startFinishes.Count)
                                             {
@@ -299,7 +299,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                                 var nextStartFinish = startFinishes[j + 1];
                                                 left = GetShowingPosition(startFinish.Value, width);
                                                 right = GetShowingPosition(nextStartFinish.Key, width);
-                                                var interruptionRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2));
+                                                var interruptionRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight));
                                                 if (!plannedInterruptionRectangles.ContainsKey(interruptionRectangle) && !plannedWorkRectangles.ContainsKey(interruptionRectangle))
                                                     plannedInterruptionRectangles.Add(interruptionRectangle, task);
                                             }
@@ -317,7 +317,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // A milestone has no duration, so its width is just 2 × ExtraWidth
                                 // around the start. Its height is forced even, so 13 becomes 12
                                 // and half the height is a whole pixel.
-                                workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(height2) - (int)Math.Round(height2) % 2);
+                                workRectangle = new Rectangle((int)Math.Round(left), (int)Math.Round(top), (int)Math.Round(right - left), (int)Math.Round(barHeight) - (int)Math.Round(barHeight) % 2);
                                 if (!workRectangles.ContainsKey(workRectangle)) workRectangles.Add(workRectangle, task);
                             }
                             // Add gantt images
@@ -327,7 +327,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // The icon sits just left of the bar start. A negative image index
                                 // means no icon.
                                 float left = GetShowingPosition(taskStart, width) - ExtraWidth / 2 - 1;
-                                var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                 if (!ganttImages.ContainsKey(position) && task.GanttImageIndex >= 0) ganttImages.Add(position, task.GanttImageIndex);
                             }
                             // Add marker images
@@ -341,7 +341,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                     // work has been done.
                                     var taskFinish = Schedule.GetFinish(taskStart, marker.Position, task.Interruptions.ToDictionary());
                                     float left = GetShowingPosition(taskFinish, width);
-                                    var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                    var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                     if (!markerImages.ContainsKey(position)) markerImages.Add(position, new KeyValuePair<Task, KeyValuePair<double, int>>(task, new KeyValuePair<double, int>(marker.Position, marker.ImageIndex)));
                                 }
                             }
@@ -352,7 +352,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                     var taskStart = Schedule.GetStart(task.Start);
                                     var taskFinish = Schedule.GetFinish(taskStart, task.Work, task.Interruptions.ToDictionary());
                                     float left = GetShowingPosition(taskFinish, width) + ExtraWidth / 2 + 1;
-                                    var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                    var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                     // Resources are joined into one label placed just right of the
                                     // bar finish.
                                     var str = string.Join(Task.ListSeparator, task.Resources.ToList().ToArray());
@@ -377,7 +377,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         // Summary bars reach ExtraWidth past their finish, so the
                                         // label moves right by that much more.
                                         float left = GetShowingPosition(taskFinish, width) + ExtraWidth + ExtraWidth / 2 + 1;
-                                        var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                        var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                         var str = string.Join(Task.ListSeparator, task.Resources.ToList().ToArray());
                                         if (!resourcesStrings.ContainsKey(position))
                                             resourcesStrings.Add(position, new KeyValuePair<KeyValuePair<Font, Brush>, KeyValuePair<StringFormat, string>>(
@@ -389,7 +389,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         var taskStart = Schedule.GetStart(task.Start);
                                         var taskFinish = Schedule.GetFinish(taskStart, task.Work, task.Interruptions.ToDictionary());
                                         float left = GetShowingPosition(taskFinish, width) + ExtraWidth + ExtraWidth / 2 + 1;
-                                        var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                        var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                         var str = string.Join(Task.ListSeparator, task.Resources.ToList().ToArray());
                                         if (!resourcesStrings.ContainsKey(position))
                                             resourcesStrings.Add(position, new KeyValuePair<KeyValuePair<Font, Brush>, KeyValuePair<StringFormat, string>>(
@@ -404,7 +404,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // The text starts 1 pixel inside the bar. For summary bars it
                                 // moves left by ExtraWidth to match their wider start.
                                 float left = GetShowingPosition(taskStart, width) - (task.IsParent && (!AllowUpdateParentTasks || AutoManageParentTasks) ? ExtraWidth : 0) + 1;
-                                var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                 var str = task.BarText;
                                 if (!barTextStrings.ContainsKey(position)) barTextStrings.Add(position, new KeyValuePair<KeyValuePair<Font, Brush>, KeyValuePair<StringFormat, string>>(new KeyValuePair<Font, Brush>(task.BarTextsFont, task.BarTextsBrush), new KeyValuePair<StringFormat, string>(null, str)));
                             }
@@ -417,7 +417,7 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 // icon, a leaf's text ends at start - 6 - 26 = start - 32.
                                 float left = GetShowingPosition(taskStart, width) - ((task.IsParent && (!AllowUpdateParentTasks || AutoManageParentTasks) ? ExtraWidth : 0) + ExtraWidth / 2 + 1)
                                     - (ShowGanttIconImages && GanttImageList != null ? GanttImageList.ImageSize.Width + ExtraWidth / 2 + ExtraWidth / 2 : 0);
-                                var position = new Point((int)Math.Round(left), (int)Math.Round(top + height2 / 2));
+                                var position = new Point((int)Math.Round(left), (int)Math.Round(top + barHeight / 2));
                                 var str = task.LeftText;
                                 var stringFormat = new StringFormat();
                                 stringFormat.Alignment = StringAlignment.Far;
@@ -472,16 +472,16 @@ namespace DalvoZa.ProjectDataControlLibrary
                         var task = GetDependencyTask(i);
                         if (task.IsVisible)
                         {
-                            float height2 = Math.Min(RectangleFixedHeight ? TasksTreeGrid.RowTemplate.Height : GetRowHeight(i), GetRowHeight(i));
+                            float barHeight = Math.Min(RectangleFixedHeight ? TasksTreeGrid.RowTemplate.Height : GetRowHeight(i), GetRowHeight(i));
                             // Rows outside the visible range get a made-up top so their links
-                            // still run to the edge. A row above gets -(height2 + ExtraWidth + 1),
-                            // and a row below gets height + height2 + ExtraWidth. With a row
+                            // still run to the edge. A row above gets -(barHeight + ExtraWidth + 1),
+                            // and a row below gets height + barHeight + ExtraWidth. With a row
                             // height of 20 and ExtraWidth 10, that is -31 above, or height + 30
                             // below.
-                            var previousHeight = (i >= firstVisibleRowIndex && i < lastVisibleRowIndex) ? GetPreviousDisplayedRowsHeight(i, firstVisibleRowIndex) : i < firstVisibleRowIndex ? -(height2 + ExtraWidth + 1) : height + (height2 + ExtraWidth); // Is outside visible range -> fake coords
-                            float singleSideSpace = height2 * (1 - RectangleHeightPercent);
-                            height2 -= singleSideSpace;
-                            float top = previousHeight + singleSideSpace / 2;
+                            var previousHeight = (i >= firstVisibleRowIndex && i < lastVisibleRowIndex) ? GetPreviousDisplayedRowsHeight(i, firstVisibleRowIndex) : i < firstVisibleRowIndex ? -(barHeight + ExtraWidth + 1) : height + (barHeight + ExtraWidth); // Is outside visible range -> fake coords
+                            float spaceAroundBar = barHeight * (1 - RectangleHeightPercent);
+                            barHeight -= spaceAroundBar;
+                            float top = previousHeight + spaceAroundBar / 2;
                             foreach (Predecessor predecessor in task.Predecessors)
                             {
                                 int predecessorIndex = predecessor.Index;
@@ -492,13 +492,13 @@ namespace DalvoZa.ProjectDataControlLibrary
                                 if (predecessorTask != null && predecessorTask.IsVisible && IsRowVisible(predecessorIndex))
                                 {
                                     var dependencyType = predecessor.DependencyType;
-                                    float height3 = Math.Min(RectangleFixedHeight ? TasksTreeGrid.RowTemplate.Height : GetRowHeight(predecessorIndex), GetRowHeight(predecessorIndex));
-                                    float previousHeight2 = (predecessorIndex >= firstVisibleRowIndex && predecessorIndex < lastVisibleRowIndex) ? GetPreviousDisplayedRowsHeight(predecessorIndex, firstVisibleRowIndex) : predecessorIndex < firstVisibleRowIndex ? -(height3 + ExtraWidth + 1) : height + (height3 + ExtraWidth); // Is outside visible range -> fake coords
-                                    float singleSideSpace2 = height3 * (1 - RectangleHeightPercent);
-                                    height3 -= singleSideSpace2;
+                                    float predecessorBarHeight = Math.Min(RectangleFixedHeight ? TasksTreeGrid.RowTemplate.Height : GetRowHeight(predecessorIndex), GetRowHeight(predecessorIndex));
+                                    float predecessorPreviousHeight = (predecessorIndex >= firstVisibleRowIndex && predecessorIndex < lastVisibleRowIndex) ? GetPreviousDisplayedRowsHeight(predecessorIndex, firstVisibleRowIndex) : predecessorIndex < firstVisibleRowIndex ? -(predecessorBarHeight + ExtraWidth + 1) : height + (predecessorBarHeight + ExtraWidth); // Is outside visible range -> fake coords
+                                    float predecessorSpaceAroundBar = predecessorBarHeight * (1 - RectangleHeightPercent);
+                                    predecessorBarHeight -= predecessorSpaceAroundBar;
                                     // This is the vertical centre of the predecessor's bar, where
                                     // every link starts.
-                                    float middle = previousHeight2 + singleSideSpace2 / 2 + height3 / 2;
+                                    float middle = predecessorPreviousHeight + predecessorSpaceAroundBar / 2 + predecessorBarHeight / 2;
                                     float x1;
                                     switch (dependencyType)
                                     {
@@ -506,12 +506,12 @@ namespace DalvoZa.ProjectDataControlLibrary
                                         case DependencyType.StartFinish:
                                             // Start-based links leave from the predecessor's start
                                             // edge; all others leave from its finish edge.
-                                            RectangleF r = GetRectangle(predecessorTask, predecessorIndex, false, width);
-                                            x1 = r.X;
+                                            RectangleF predecessorFirstRectangle = GetRectangle(predecessorTask, predecessorIndex, false, width);
+                                            x1 = predecessorFirstRectangle.X;
                                             break;
                                         default:
-                                            RectangleF r2 = GetRectangle(predecessorTask, predecessorIndex, true, width);
-                                            x1 = r2.X + r2.Width;
+                                            RectangleF predecessorLastRectangle = GetRectangle(predecessorTask, predecessorIndex, true, width);
+                                            x1 = predecessorLastRectangle.X + predecessorLastRectangle.Width;
                                             break;
                                     }
                                     float x2;
@@ -519,27 +519,27 @@ namespace DalvoZa.ProjectDataControlLibrary
                                     {
                                         case DependencyType.FinishStart:
                                         default:
-                                            RectangleF r3 = GetRectangle(task, i, false, width);
+                                            RectangleF finishStartRectangle = GetRectangle(task, i, false, width);
                                             // A FinishStart link lands ExtraWidth into the
                                             // successor bar, or at its middle if the bar is
                                             // narrower. For a bar at x 100 with width 12 and
                                             // ExtraWidth 10, that is min(110, 106) = 106.
-                                            x2 = Math.Min(r3.X + ExtraWidth, r3.X + r3.Width / 2);
+                                            x2 = Math.Min(finishStartRectangle.X + ExtraWidth, finishStartRectangle.X + finishStartRectangle.Width / 2);
                                             break;
                                         case DependencyType.StartStart:
-                                            RectangleF r4 = GetRectangle(task, i, false, width);
-                                            x2 = r4.X;
+                                            RectangleF startStartRectangle = GetRectangle(task, i, false, width);
+                                            x2 = startStartRectangle.X;
                                             break;
                                         case DependencyType.FinishFinish:
-                                            RectangleF r5 = GetRectangle(task, i, true, width);
-                                            x2 = r5.X + r5.Width;
+                                            RectangleF finishFinishRectangle = GetRectangle(task, i, true, width);
+                                            x2 = finishFinishRectangle.X + finishFinishRectangle.Width;
                                             break;
                                         case DependencyType.StartFinish:
-                                            RectangleF r6 = GetRectangle(task, i, true, width);
+                                            RectangleF startFinishRectangle = GetRectangle(task, i, true, width);
                                             // This mirrors the FinishStart rule from the finish
                                             // end: ExtraWidth before the bar's right edge, but
                                             // never left of its middle.
-                                            x2 = Math.Max(r6.X + r6.Width - ExtraWidth, r6.X + r6.Width / 2);
+                                            x2 = Math.Max(startFinishRectangle.X + startFinishRectangle.Width - ExtraWidth, startFinishRectangle.X + startFinishRectangle.Width / 2);
                                             break;
                                     }
                                     float y2;
@@ -553,11 +553,11 @@ namespace DalvoZa.ProjectDataControlLibrary
                                             // top edge when the predecessor row is above, and the
                                             // bottom edge when it is below. FinishFinish and
                                             // StartStart links meet the bar's vertical middle.
-                                            y2 = top + (predecessorIndex <= i ? 0 : height2);
+                                            y2 = top + (predecessorIndex <= i ? 0 : barHeight);
                                             break;
                                         case DependencyType.FinishFinish:
                                         case DependencyType.StartStart:
-                                            y2 = top + height2 / 2;
+                                            y2 = top + barHeight / 2;
                                             break;
                                     }
                                     // The link is stored as a Rectangle whose origin is the start
@@ -566,13 +566,13 @@ namespace DalvoZa.ProjectDataControlLibrary
                                     // negative. A link from (200, 30) to (150, 10) becomes
                                     // Rectangle(200, 30, -50, -20). Identical links share one
                                     // entry, and the first row to produce one keeps it.
-                                    var value = new Rectangle((int)Math.Round(x1), (int)Math.Round(middle), (int)Math.Round(x2 - x1), (int)Math.Round(y2 - middle));
-                                    if (!dependencyLines.ContainsKey(value))
+                                    var dependencyLine = new Rectangle((int)Math.Round(x1), (int)Math.Round(middle), (int)Math.Round(x2 - x1), (int)Math.Round(y2 - middle));
+                                    if (!dependencyLines.ContainsKey(dependencyLine))
                                     {
                                         // A link is highlighted only when both of its tasks are
                                         // critical.
                                         var highlight = HighlightCriticalTasks && IsCritical(i, GetProjectFinish(), null, 0d) && IsCritical(predecessorIndex, GetProjectFinish(), null, 0d);
-                                        dependencyLines.Add(value, new KeyValuePair<KeyValuePair<Task, KeyValuePair<bool, KeyValuePair<int, int>>>, KeyValuePair<DependencyType, Pen>>(new KeyValuePair<Task, KeyValuePair<bool, KeyValuePair<int, int>>>(predecessorTask, new KeyValuePair<bool, KeyValuePair<int, int>>(highlight, new KeyValuePair<int, int>(i, predecessorIndex))), new KeyValuePair<DependencyType, Pen>(dependencyType, predecessor.Pen)));
+                                        dependencyLines.Add(dependencyLine, new KeyValuePair<KeyValuePair<Task, KeyValuePair<bool, KeyValuePair<int, int>>>, KeyValuePair<DependencyType, Pen>>(new KeyValuePair<Task, KeyValuePair<bool, KeyValuePair<int, int>>>(predecessorTask, new KeyValuePair<bool, KeyValuePair<int, int>>(highlight, new KeyValuePair<int, int>(i, predecessorIndex))), new KeyValuePair<DependencyType, Pen>(dependencyType, predecessor.Pen)));
                                     }
                                 }
                             }
