@@ -937,7 +937,7 @@ namespace DalvoZa.ProjectDataControlLibrary
             DateTime refDate = DateTime.Today;
             // Steps back from today to the most recent first day of the week for the current
             // culture, today included. With Monday first, a Thursday goes back three days.
-            for (DayOfWeek d = CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek; refDate.DayOfWeek != d; refDate = refDate.AddDays(-1))
+            for (DayOfWeek firstDayOfWeek = CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek; refDate.DayOfWeek != firstDayOfWeek; refDate = refDate.AddDays(-1))
             {
             }
 

@@ -64,11 +64,11 @@ namespace DalvoZa.ProjectDataControlLibrary
 		{ 
 			get
 			{
-				int c = 0;
+				int count = 0;
 				for (int i = 0; i < RowCount; i++)
 					if (this.IsRowVisible(i))
-						c++;
-				return c;
+						count++;
+				return count;
 			}
 		} 
 
