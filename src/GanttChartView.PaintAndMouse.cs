@@ -35,7 +35,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 				DateTime milestoneStart = Schedule.GetStart(task.Start);
 				float milestoneLeft = GetShowingPosition(milestoneStart, width) - ExtraWidth;
 				float milestoneRight = GetShowingPosition(milestoneStart, width) + ExtraWidth;
-				return new Rectangle((int)Math.Round((double)milestoneLeft), 0, (int)Math.Round((double)(milestoneRight - milestoneLeft)), 0);
+				return new Rectangle((int)Math.Round(milestoneLeft), 0, (int)Math.Round(milestoneRight - milestoneLeft), 0);
 			}
 
 			// An auto-managed parent bar is derived, not stored. It runs from the parent's
@@ -63,14 +63,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 				}
 				float parentLeft = GetShowingPosition(parentStart, width) - ExtraWidth;
 				float parentRight = GetShowingPosition(parentFinish, width) + ExtraWidth;
-				return new Rectangle((int)Math.Round((double)parentLeft), 0, (int)Math.Round((double)(parentRight - parentLeft)), 0);
+				return new Rectangle((int)Math.Round(parentLeft), 0, (int)Math.Round(parentRight - parentLeft), 0);
 			}
 
 			DateTime start = Schedule.GetStart(task.Start);
 			DateTime finish = Schedule.GetFinish(start, task.Work, task.Interruptions.ToDictionary());
 			float left = GetShowingPosition(start, width);
 			float right = GetShowingPosition(finish, width);
-			return new Rectangle((int)Math.Round((double)left), 0, (int)Math.Round((double)(right - left)), 0);
+			return new Rectangle((int)Math.Round(left), 0, (int)Math.Round(right - left), 0);
 		}
 
 		private Task GetTask(int index)
@@ -474,7 +474,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 		private bool ExistsWorkRectangle(Task task, int x, int y)
 		{
 			// A 4 x 4 px box around the point gives some tolerance. A null task matches any bar.
-			Rectangle rectangle = new Rectangle((int)Math.Round((double)x - 2), (int)Math.Round((double)y - 2), (int)Math.Round((double)4), (int)Math.Round((double)4));
+			Rectangle rectangle = new Rectangle(x - 2, y - 2, 4, 4);
 			foreach (Rectangle key in workRectangles.Keys)
 			{
 				if (task == null || workRectangles[key] == task)
@@ -490,7 +490,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 
 		private bool ExistsCompletedWorkRectangle(Task task, int x, int y)
 		{
-			Rectangle rectangle = new Rectangle((int)Math.Round((double)x - 2), (int)Math.Round((double)y - 2), (int)Math.Round((double)4), (int)Math.Round((double)4));
+			Rectangle rectangle = new Rectangle(x - 2, y - 2, 4, 4);
 			foreach (Rectangle key in completedWorkRectangles.Keys)
 			{
 				if (completedWorkRectangles[key] == task && key.IntersectsWith(rectangle))
@@ -726,10 +726,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 								Interruption desiredInterruptionType = task.Interruptions.Find(hit.WorkPosition);
 								foreach (double type in AvailableInterruptionTypes)
 								{
-									double typeDouble = (double)type;
-									if (desiredInterruptionType != null && desiredInterruptionType.Duration == typeDouble)
+									if (desiredInterruptionType != null && desiredInterruptionType.Duration == type)
 									{
-										ToolStripButton interruption = new ToolStripButton("» " + String.Format("{0}h", typeDouble));
+										ToolStripButton interruption = new ToolStripButton("» " + String.Format("{0}h", type));
 										interruption.Checked = true;
 										interruption.Tag = double.NaN;
 										interruption.Click += new EventHandler(interruptionRemove_Click);
@@ -742,8 +741,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 									}
 									else
 									{
-										ToolStripButton interruption = new ToolStripButton("» " + String.Format("{0}h", typeDouble));
-										interruption.Tag = typeDouble;
+										ToolStripButton interruption = new ToolStripButton("» " + String.Format("{0}h", type));
+										interruption.Tag = type;
 										interruption.Click += new EventHandler(interruption_Click);
 										contextMenu.Items.Add(interruption);
 									}
@@ -760,7 +759,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 						}
 						if (AllowGanttManageAssignments && AvailableResources.Count > 0 && hit.WorkPosition >= task.Work)
 						{
-							int right = -81;
+							int right = -resourcesSpace - 1;
 							foreach (Rectangle key in workRectangles.Keys)
 							{
 								if (workRectangles[key] == task && key.X + key.Width > right)
