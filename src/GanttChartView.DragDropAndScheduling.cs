@@ -86,14 +86,14 @@ namespace DalvoZa.ProjectDataControlLibrary
 			var dateTimeNow = DateTime.Now;
 			// Auto-scroll delay in milliseconds grows with HourScale, e.g. HourScale 2.5 gives
 			// round(2.5 * 2.5) = 6 ms; below 1 it is at least 1 ms.
-			var horizontalScrollDelta = (int)Math.Round(Math.Max(1f, HourScale) * HourScale);
-			if (dateTimeNow > lastDragOverTime.AddMilliseconds(Math.Max(1, horizontalScrollDelta)))
+			var horizontalScrollMilliseconds = (int)Math.Round(Math.Max(1f, HourScale) * HourScale);
+			if (dateTimeNow > lastDragOverTime.AddMilliseconds(Math.Max(1, horizontalScrollMilliseconds)))
 			{
 				if (pt.X < GanttChartArea.Width * dragDropScrollDistancePercent)
 				{
 					// Scroll backward.
 					lastDragOverTime = dateTimeNow;
-					var dateTime = CurrentDate;
+					var dateBeforeScroll = CurrentDate;
 					GanttChartCurrentDateScrollBar_Scroll(this, new ScrollEventArgs(ScrollEventType.SmallDecrement,
 						(GanttChartCurrentDateScrollBar.Value > GanttChartCurrentDateScrollBar.Minimum) ? GanttChartCurrentDateScrollBar.Value - 1 : GanttChartCurrentDateScrollBar.Value));
 					e.Effect = DragDropEffects.Scroll;
@@ -101,7 +101,7 @@ namespace DalvoZa.ProjectDataControlLibrary
 					// Shift the drag anchor by the scrolled distance so the dragged bar stays
 					// under the pointer.
 					if (dragX > int.MinValue)
-						dragStart = dragStart.Add(CurrentDate - dateTime);
+						dragStart = dragStart.Add(CurrentDate - dateBeforeScroll);
 					Refresh();
 					return;
 				}
@@ -109,13 +109,13 @@ namespace DalvoZa.ProjectDataControlLibrary
 				{
 					// Scroll forward.
 					lastDragOverTime = dateTimeNow;
-					var dateTime = CurrentDate;
+					var dateBeforeScroll = CurrentDate;
 					GanttChartCurrentDateScrollBar_Scroll(this, new ScrollEventArgs(ScrollEventType.SmallIncrement,
 						(GanttChartCurrentDateScrollBar.Value < GanttChartCurrentDateScrollBar.Maximum) ? GanttChartCurrentDateScrollBar.Value + 1 : GanttChartCurrentDateScrollBar.Value));
 					e.Effect = DragDropEffects.Scroll;
 					RebuildSynchronously();
 					if (dragX > int.MinValue)
-						dragStart = dragStart.Add(CurrentDate - dateTime);
+						dragStart = dragStart.Add(CurrentDate - dateBeforeScroll);
 					Refresh();
 					return;
 				}
@@ -214,8 +214,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 											startLastPredecessorSets.Add(hitTestInfo.RowIndex, task.Start);
 											foreach (var childIndex in TasksTreeGrid.GetAllLevelsChildRowsIndexes(hitTestInfo.RowIndex))
 											{
-												var taskIndex = GetDependencyTask(childIndex);
-												startLastPredecessorSets.Add(childIndex, taskIndex.Start);
+												var childTask = GetDependencyTask(childIndex);
+												startLastPredecessorSets.Add(childIndex, childTask.Start);
 											}
 											for (var taskIndex = 0; taskIndex < RowCount; taskIndex++)
 											{
@@ -223,8 +223,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 													continue;
 												if (IsDependent(taskIndex, hitTestInfo.RowIndex))
 												{
-													var task2 = GetDependencyTask(taskIndex);
-													startLastPredecessorSets.Add(taskIndex, task2.Start);
+													var dependentTask = GetDependencyTask(taskIndex);
+													startLastPredecessorSets.Add(taskIndex, dependentTask.Start);
 												}
 											}
 										}
@@ -245,8 +245,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 							{
 								// While linking, the dragged task returns to where it started, so
 								// it is not also moved.
-								var dependentTask = GetWorkTask(dragTaskIndex);
-								dependentTask.Start = initialDragStart;
+								var draggedTask = GetWorkTask(dragTaskIndex);
+								draggedTask.Start = initialDragStart;
 								if (!AutoManageDependentTasks || AllowDependency(hitTestInfo.RowIndex, dragTaskIndex))
 								{
 									startLastPredecessorSet = task.Start;
@@ -254,8 +254,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 									{
 										foreach (var childIndex in TasksTreeGrid.GetAllLevelsChildRowsIndexes(hitTestInfo.RowIndex))
 										{
-											var taskIndex = GetDependencyTask(childIndex);
-											startLastPredecessorSets[childIndex] = taskIndex.Start;
+											var childTask = GetDependencyTask(childIndex);
+											startLastPredecessorSets[childIndex] = childTask.Start;
 										}
 										for (var taskIndex = 0; taskIndex < RowCount; taskIndex++)
 										{
@@ -263,8 +263,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 												continue;
 											if (IsDependent(taskIndex, hitTestInfo.RowIndex))
 											{
-												var task2 = GetDependencyTask(taskIndex);
-												startLastPredecessorSets.Add(taskIndex, task2.Start);
+												var dependentTask = GetDependencyTask(taskIndex);
+												startLastPredecessorSets.Add(taskIndex, dependentTask.Start);
 											}
 										}
 									}
@@ -295,8 +295,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 									startLastPredecessorSets.Add(hitTestInfo.RowIndex, task.Start);
 									foreach (var childIndex in TasksTreeGrid.GetAllLevelsChildRowsIndexes(hitTestInfo.RowIndex))
 									{
-										var taskIndex = GetDependencyTask(childIndex);
-										startLastPredecessorSets.Add(childIndex, taskIndex.Start);
+										var childTask = GetDependencyTask(childIndex);
+										startLastPredecessorSets.Add(childIndex, childTask.Start);
 									}
 									for (var taskIndex = 0; taskIndex < RowCount; taskIndex++)
 									{
@@ -304,8 +304,8 @@ namespace DalvoZa.ProjectDataControlLibrary
 											continue;
 										if (IsDependent(taskIndex, hitTestInfo.RowIndex))
 										{
-											var task2 = GetDependencyTask(taskIndex);
-											startLastPredecessorSets.Add(taskIndex, task2.Start);
+											var dependentTask = GetDependencyTask(taskIndex);
+											startLastPredecessorSets.Add(taskIndex, dependentTask.Start);
 										}
 									}
 								}
@@ -408,23 +408,23 @@ namespace DalvoZa.ProjectDataControlLibrary
 			if (childRowIndex == parentRowIndex)
 				return false;
 
-			var parentIndexes = new List<int>(TasksTreeGrid.GetAllLevelsParentRowsIndexes(childRowIndex));
-			if (parentIndexes.Contains(parentRowIndex))
+			var childSideIndexes = new List<int>(TasksTreeGrid.GetAllLevelsParentRowsIndexes(childRowIndex));
+			if (childSideIndexes.Contains(parentRowIndex))
 				return false;
 
-			var childIndexes = new List<int>(TasksTreeGrid.GetAllLevelsParentRowsIndexes(parentRowIndex));
-			if (childIndexes.Contains(childRowIndex))
+			var parentSideIndexes = new List<int>(TasksTreeGrid.GetAllLevelsParentRowsIndexes(parentRowIndex));
+			if (parentSideIndexes.Contains(childRowIndex))
 				return false;
 
 			// Each side's set now holds the row itself, its ancestors and its descendants.
-			parentIndexes.Add(childRowIndex);
-			childIndexes.Add(parentRowIndex);
-			parentIndexes.AddRange(TasksTreeGrid.GetAllLevelsChildRowsIndexes(childRowIndex));
-			childIndexes.AddRange(tasksTreeGrid.GetAllLevelsChildRowsIndexes(parentRowIndex));
+			childSideIndexes.Add(childRowIndex);
+			parentSideIndexes.Add(parentRowIndex);
+			childSideIndexes.AddRange(TasksTreeGrid.GetAllLevelsChildRowsIndexes(childRowIndex));
+			parentSideIndexes.AddRange(tasksTreeGrid.GetAllLevelsChildRowsIndexes(parentRowIndex));
 
-			foreach (var parentIndex in parentIndexes)
-				foreach (var childIndex in childIndexes)
-					if (IsDependent(childIndex, parentIndex))
+			foreach (var childSideIndex in childSideIndexes)
+				foreach (var parentSideIndex in parentSideIndexes)
+					if (IsDependent(parentSideIndex, childSideIndex))
 						return false;
 
 			return true;
@@ -628,21 +628,21 @@ namespace DalvoZa.ProjectDataControlLibrary
 				var predecessors = new List<Predecessor>(task.Predecessors);
 				foreach (var predecessor in predecessors)
 				{
-					var value = predecessor.Index;
-					if (value >= startRowIndex)
-						task.RemovePredecessor(value);
+					var predecessorIndex = predecessor.Index;
+					if (predecessorIndex >= startRowIndex)
+						task.RemovePredecessor(predecessorIndex);
 				}
 				foreach (var predecessor in predecessors)
 				{
-					var value = predecessor.Index;
-					if (value >= startRowIndex)
+					var predecessorIndex = predecessor.Index;
+					if (predecessorIndex >= startRowIndex)
 					{
 						var dependencyType = predecessor.DependencyType;
 						// E.g. removing 2 rows at 5 (difference -2): links to 5 and 6 are dropped,
 						// 7 becomes 5. Inserting 1 row at 3: 3 becomes 4, 4 becomes 5.
-						var newValue = updateDifference < 0 && value >= startRowIndex && value < startRowIndex - updateDifference ? -1 : value + updateDifference;
-						if (newValue >= 0 && newValue < RowCount)
-							task.AddPredecessor(newValue, dependencyType);
+						var newPredecessorIndex = updateDifference < 0 && predecessorIndex >= startRowIndex && predecessorIndex < startRowIndex - updateDifference ? -1 : predecessorIndex + updateDifference;
+						if (newPredecessorIndex >= 0 && newPredecessorIndex < RowCount)
+							task.AddPredecessor(newPredecessorIndex, dependencyType);
 					}
 				}
 			}
@@ -687,9 +687,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 				{
 					case ScaleType.Days: work = Round(work, 1); break;
 					case ScaleType.Weeks: work = Round(work, hoursPerDay); break;
-					case ScaleType.Months: double days1 = hoursPerDay * 5; work = Round(work, days1); break;
-					case ScaleType.Quarters: double days2 = hoursPerDay * 20; work = Round(work, days2); break;
-					case ScaleType.Years: double days3 = hoursPerDay * 60; work = Round(work, days3); break;
+					case ScaleType.Months: work = Round(work, hoursPerDay * 5); break;
+					case ScaleType.Quarters: work = Round(work, hoursPerDay * 20); break;
+					case ScaleType.Years: work = Round(work, hoursPerDay * 60); break;
 				}
 			else if (UpdateScaleType == UpdateScaleType.Hour)
 				work = Math.Round(work);
@@ -708,9 +708,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 			switch (ScaleType)
 			{
 				case ScaleType.Weeks: work /= hoursPerDay; break;
-				case ScaleType.Months: var days1 = hoursPerDay * 5; work /= days1; break;
-				case ScaleType.Quarters: var days2 = hoursPerDay * 20; work /= days2; break;
-				case ScaleType.Years: var days3 = hoursPerDay * 60; work /= days3; break;
+				case ScaleType.Months: work /= hoursPerDay * 5; break;
+				case ScaleType.Quarters: work /= hoursPerDay * 20; break;
+				case ScaleType.Years: work /= hoursPerDay * 60; break;
 			}
 			return Math.Round(work, 2);
 		}
@@ -739,21 +739,21 @@ namespace DalvoZa.ProjectDataControlLibrary
 							work = maxWork;
 						break;
 					case ScaleType.Months:
-						var days1 = hoursPerDay * 5;
-						work = Round(work, days1);
-						if (work > maxWork - days1)
+						var hoursPerWeek = hoursPerDay * 5;
+						work = Round(work, hoursPerWeek);
+						if (work > maxWork - hoursPerWeek)
 							work = maxWork;
 						break;
 					case ScaleType.Quarters:
-						var days2 = hoursPerDay * 20;
-						work = Round(work, days2);
-						if (work > maxWork - days2)
+						var hoursPerMonth = hoursPerDay * 20;
+						work = Round(work, hoursPerMonth);
+						if (work > maxWork - hoursPerMonth)
 							work = maxWork;
 						break;
 					case ScaleType.Years:
-						var days3 = hoursPerDay * 60;
-						work = Round(work, days3);
-						if (work > maxWork - days3)
+						var hoursPerQuarter = hoursPerDay * 60;
+						work = Round(work, hoursPerQuarter);
+						if (work > maxWork - hoursPerQuarter)
 							work = maxWork;
 						break;
 				}
@@ -782,22 +782,22 @@ namespace DalvoZa.ProjectDataControlLibrary
 		/// </summary>
 		private static double Round(double work, double roundDuration)
 		{
-			double result, result2;
+			double result, nextResult;
 			if (work >= 0)
 			{
 				result = 0;
-				while ((result2 = result + roundDuration) < work)
+				while ((nextResult = result + roundDuration) < work)
 					result += roundDuration;
 			}
 			else
 			{
 				result = 0;
-				while ((result2 = result - roundDuration) > work)
+				while ((nextResult = result - roundDuration) > work)
 					result -= roundDuration;
 			}
-			if (Math.Abs(work - result) <= Math.Abs(work - result2))
+			if (Math.Abs(work - result) <= Math.Abs(work - nextResult))
 				return result;
-			return result2;
+			return nextResult;
 		}
 
 		private DateTime GetShowingDateHour(float x)
