@@ -139,13 +139,13 @@ namespace DalvoZa.ProjectDataControlLibrary
 			get
 			{
 				int firstIndex = Math.Max(0, this.CurrentScrollingRowIndex);
-				int rowCount = this.DisplayedRowCount;
+				int displayedRowCount = this.DisplayedRowCount;
 
 				// This walks forward from the first displayed row, skipping hidden rows, until
 				// DisplayedRowCount visible rows are counted. The result is the index just after
 				// the last counted row.
 				int j = firstIndex;
-				for (int i = 0; i < rowCount; j++)
+				for (int i = 0; i < displayedRowCount; j++)
 				{
 					if (this.IsRowVisible(j))
 						i++;
