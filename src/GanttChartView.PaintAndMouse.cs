@@ -243,9 +243,9 @@ namespace DalvoZa.ProjectDataControlLibrary
 			OnGanttChartHeaderPostPaint(e.Graphics, e.ClipRectangle);
 		}
 
-		private static string GetQuarterName(DateTime lastQuarter)
+		private static string GetQuarterName(DateTime quarter)
 		{
-			return string.Format(Properties.Resources.Quarter, 1 + lastQuarter.Month / 3);
+			return string.Format(Properties.Resources.Quarter, 1 + quarter.Month / 3);
 		}
 
 		private DateTime? GetShowingDateHour(DateTime dateTime)
